@@ -195,7 +195,7 @@ namespace cmdparallel
         using (Process process = new Process())
         {
           process.StartInfo.UseShellExecute = false;
-          process.StartInfo.FileName = exename;
+          process.StartInfo.FileName = exename.Trim('"');
           process.StartInfo.Arguments = outargs;
 
           if (process.Start())
