@@ -291,7 +291,7 @@ namespace BrineRel
                 }
                 else if (_master != null)
                 {
-                    _master.Kill();
+                    if (!_master.HasExited) _master.Kill();
                     _master = null;
                 }
                 return true;
@@ -451,7 +451,7 @@ namespace BrineRel
                 }
                 else if (_master != null)
                 {
-                    _master.Kill();
+                    if (!_master.HasExited) _master.Kill();
                     
 
                 _master = null;

@@ -15,12 +15,11 @@ namespace BrineRel
             if (text.Contains("$("))
             {
                 // "$(VAR)" becomes "%VAR%". Each pass replaces the first "$(" and then the first
-                // ")" after it. For example, "a$(X)b" becomes "a%X%b". A ")" earlier in the string
-                // would be matched first.
+                // ")" after it. For example, "a$(X)b" becomes "a%X%b".
                 for (int index = text.IndexOf("$("); index != -1; index = text.IndexOf("$("))
                 {
                     text = text.Substring(0, index) + "%" + text.Substring(index + 2);
-                    index = text.IndexOf(")");
+                    index = text.IndexOf(")", index);
                     text = text.Substring(0, index) + "%" + text.Substring(index + 1);
                 }
             }

@@ -23,7 +23,10 @@ namespace BrineRel
             try
             {
                 _ctrlHandler = new NativeMethods.HandlerRoutine(ConsoleCtrlCheck);
-                NativeMethods.SetConsoleCtrlHandler(_ctrlHandler, true);
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    NativeMethods.SetConsoleCtrlHandler(_ctrlHandler, true);
+                else
+                    Console.CancelKeyPress += (s, e) => ConsoleCtrlCheck((NativeMethods.CtrlTypes)e.SpecialKey);
 
                 if (args.Length == 0)
                 {
