@@ -351,7 +351,7 @@ namespace BrineRel
                 throw new Exception("Error: Failure getting path to MSBuild executable from the registry. " + ex.Message);
             }
 
-            string msbuildPath = (dir + "\\" + ver + "\\MSBuild.exe").Replace('\\', Path.DirectorySeparatorChar);
+            string msbuildPath = dir + "\\" + ver + "\\MSBuild.exe";
 
             if (File.Exists(msbuildPath))
             {
