@@ -59,11 +59,9 @@ namespace VS10Convert
     /// <summary>
     /// Loads an XML file while keeping its text encoding so saving writes the same encoding back.
     /// </summary>
-    internal class XmlFile
+    public partial class XmlFile
     {
         XmlDocument xmlDoc = null;
-        XmlNamespaceManager nsmgr = null;
-
         string _filepath;
         string _xmlcontents;
         EncodingAndBOM bomEncoding;
@@ -83,21 +81,6 @@ namespace VS10Convert
             ASCII           // no BOM, no other encoding detected, nothing over char 127
         }
 
-
-        public XmlFile(string filePath)
-        {
-            xmlDoc = new XmlDocument();
-            // An empty path gives an empty document with no namespace manager, so the namespace
-            // and query methods need a loaded file.
-            if (filePath.Length == 0)
-                return;
-
-            _filepath = filePath;
-            // the bottom "open" function will establish an alternate namespace manager that
-            // uses the XmlTextReader and main xmlDoc variable
-            if (File.Exists(filePath))
-                Open(filePath);
-        }
 
         #region XmlFile utility functions
 
@@ -232,31 +215,6 @@ namespace VS10Convert
         }
 
         /// <summary>
-        /// Create a new element with a namespace.
-        /// </summary>
-        /// <param name="name"></param>
-        /// <param name="txt"></param>
-        /// <param name="ns"></param>
-        /// <returns></returns>
-        public XmlElement CreateElement(string name, string txt, string ns)
-        {
-            XmlElement elem = xmlDoc.CreateElement(name, GetNamespace(ns));
-            XmlText xmltx = xmlDoc.CreateTextNode(txt);
-            elem.AppendChild(xmltx);
-            return elem;
-        }
-
-        /// <summary>
-        /// Add a namespace prefix and a URI.
-        /// </summary>
-        /// <param name="prefix"></param>
-        /// <param name="uri"></param>
-        public void AddNamespace(string prefix, string uri)
-        {
-            nsmgr.AddNamespace(prefix, uri);
-        }
-
-        /// <summary>
         /// Lookup the URI for a given namespace prefix.
         /// </summary>
         /// <param name="name"></param>
@@ -283,54 +241,6 @@ namespace VS10Convert
             }
 
             return def;
-        }
-
-        /// <summary>
-        /// Get a root node using an XPath expression.
-        /// This only returns the first node found. (If it exists.)
-        /// </summary>
-        /// <param name="path"></param>
-        /// <returns></returns>
-        public XmlNode GetNode(string path)
-        {
-            return xmlDoc.SelectSingleNode(path, nsmgr);
-        }
-
-        /// <summary>
-        /// Get all the nodes found using an XPath expression.
-        /// </summary>
-        /// <param name="path"></param>
-        /// <returns></returns>
-        public XmlNodeList GetNodes(string path)
-        {
-            return xmlDoc.SelectNodes(path, nsmgr);
-        }
-
-        /// <summary>
-        /// Save the current settings to an XML file. If no filename is given then
-        /// will attempt to use the file this object was initialized with.
-        /// </summary>
-        /// <param name="path"></param>
-        /// <returns></returns>
-        public bool Save(string path)
-        {
-            if (path == null)
-                path = _filepath;
-
-            // Clearing attributes lets a read-only file be overwritten.
-            if (File.Exists(path))
-                File.SetAttributes(path, FileAttributes.Normal);
-
-            // Examining the actual bytes of the output will show some corruption if for example UTF-16 is mistaken for UTF-8.
-            xmlDoc.PreserveWhitespace = true;
-            // The encoding is taken from the opened file, not from the target path, so saving to
-            // another path keeps the source encoding.
-            XmlWriter xw = new AttributeIndentingXmlTextWriter(new StreamWriter(path, false, GetCustomEncodingTypeForBOM(_filepath)));
-            xmlDoc.Save(xw);
-            xw.Flush();
-            xw.Close();
-
-            return true;
         }
 
         #endregion

@@ -10,7 +10,7 @@ namespace VS10Convert
     /// Wraps one loaded XML document together with its file name and a namespace manager; derived
     /// classes register prefixes before using the XPath helpers.
     /// </summary>
-    public class XmlFile
+    public partial class XmlFile
     {
         protected XmlDocument document;
         protected XmlElement root;
