@@ -45,7 +45,10 @@ namespace VS10Convert
                         solutionFile = newSolution;
                     }
                     else
+                    {
+                        File.Delete(newSolution);
                         throw new ApplicationException("ConvertFailed");
+                    }
                 }
 
                 VSSolution solution = new VSSolution(solutionFile);

@@ -1092,9 +1092,9 @@ namespace VS10Convert
 			{
 				return null;
 			}        
-            // For "-x=abc -y" the result is "abc " including the space, because the length adds
-            // one to the end index. "-x=\"a b\"" gives the value with both quotes. A value running
-            // to the end of the text gives the rest of it, e.g. "abc".
+            // For "-x=abc -y" the result is "abc", without the space that ends it. "-x=\"a b\""
+            // gives the value with both quotes. A value running to the end of the text gives the
+            // rest of it, e.g. "abc".
             startpos += swtch.Length + separator.Length;
 
 			//  Find the next space.. or an enclosing quote
@@ -1113,7 +1113,7 @@ namespace VS10Convert
 			{
 				return text.Substring(startpos);
 			}
-			return text.Substring(startpos,endpos-startpos+1);
+			return text.Substring(startpos,endpos-startpos+(text[endpos]=='\"'?1:0));
 		}
 
 		protected void FixupPlatform()

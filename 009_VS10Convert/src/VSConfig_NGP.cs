@@ -41,6 +41,8 @@ namespace VS10Convert
             FixedupName = TransformName(Name);
 
             FixupGeneralProperties();
+            // Before the compiler pass, so the RuntimeTypeInfo it makes from -Xc+=rtti/-Xc-=rtti stays.
+            RemoveUnusedCompilerProperties();
             FixupCompilerProperties();
             FixupItems();
             FixupLinkerProperties();
@@ -48,7 +50,6 @@ namespace VS10Convert
             FixupProjectOutput();
             FixupPostBuild();
             DecodeGeneralProjectProperties();
-            RemoveUnusedCompilerProperties();
             RemoveUnusedLinkerProperties();
             RemoveUnusedLibrarianProperties();
             FixupPlatform();

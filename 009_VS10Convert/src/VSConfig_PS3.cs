@@ -177,6 +177,8 @@ namespace VS10Convert
       // post-build and general-property steps still read linker options.
       FixupPostBuild();
 
+      DecodeGeneralProjectProperties();
+
       FixupMultiSpurs();
 
       RemoveUnusedCompilerProperties();

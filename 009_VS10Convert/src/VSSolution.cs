@@ -63,7 +63,7 @@ namespace VS10Convert
                 {
                     // Project paths are resolved relative to the solution folder; listed files
                     // that do not exist are skipped.
-                    string projfullpath = Path.Combine(Path.GetDirectoryName(solutionFile), m.Groups["projfile"].Value);
+                    string projfullpath = Path.Combine(Path.GetDirectoryName(solutionFile), m.Groups["projfile"].Value.Replace('\\', Path.DirectorySeparatorChar));
                     if (File.Exists(projfullpath))
                     {
                         VSProject proj = new VSProject(projfullpath, m.Groups["projguid"].Value);
@@ -177,6 +177,8 @@ namespace VS10Convert
                     line = lines.ReadLine();
                 }
             }
+            // Rows of projects that were not renamed take the new names too, so no old name is left.
+            addSolutionConfigs = addSolutionConfigs.Select(c => solutionConfigsMap.ContainsKey(c) ? solutionConfigsMap[c] : c).Distinct().ToList();
 
             // Write out everything until the "GlobalSection(SolutionConfigurationPlatforms) = preSolution" line
             using (StringReader lines = new StringReader(everything))
@@ -218,26 +220,27 @@ namespace VS10Convert
 
                         // If the project was fixed up, then need to fixup the new project
                         // configuration names
+                        string newprojconfig = projconfig;
                         foreach (VSProject proj in from VSProject proj in _projects
                                                    where proj.ProjGuid == new Guid(projguid)
                                                    select proj)
                         {
                             if (proj.WasFixedup)
                             {
-                                string newprojconfig = proj.GetNewProjConfigName(projconfig);
-                                if (newprojconfig != projconfig)
-                                {
-                                    // Use the updated solution name pair we kept track of above
-                                    if (solutionConfigsMap.ContainsKey(solconfig))
-                                        solconfig = solutionConfigsMap[solconfig];
-
-                                    // The line is rebuilt with two leading tabs, so other
-                                    // whitespace in the original line is not kept.
-                                    newline = "\t\t" + projguid + "." + solconfig + "." + solconftype + " = " + newprojconfig;
-                                }
+                                newprojconfig = proj.GetNewProjConfigName(projconfig);
                                 break;
                             }
                             break;
+                        }
+                        if (newprojconfig != projconfig || solutionConfigsMap.ContainsKey(solconfig))
+                        {
+                            // Use the updated solution name pair we kept track of above
+                            if (solutionConfigsMap.ContainsKey(solconfig))
+                                solconfig = solutionConfigsMap[solconfig];
+
+                            // The line is rebuilt with two leading tabs, so other
+                            // whitespace in the original line is not kept.
+                            newline = "\t\t" + projguid + "." + solconfig + "." + solconftype + " = " + newprojconfig;
                         }
 
                         output = output + newline + "\r\n";

@@ -36,7 +36,7 @@ namespace VS10Convert
             {
                 // Every load or parse failure is reported with this one message; the underlying
                 // exception is dropped.
-                throw new ApplicationException("Error: Failed to load XML file");
+                throw new ApplicationException("Failed to load XML file");
             }
 
             // keep track of the document root
