@@ -163,10 +163,7 @@ namespace VS10Convert
                         {
                             string newconfig = proj.GetNewSolConfigName(projconfig, solconfig);
                             if (newconfig != solconfig)
-                            {
                                 solutionConfigsMap[solconfig] = newconfig;
-                                solconfig = newconfig;
-                            }
                         }
 
                         // Keeps the first-seen order with no duplicates, and this order is the
@@ -177,7 +174,8 @@ namespace VS10Convert
                     line = lines.ReadLine();
                 }
             }
-            // Rows of projects that were not renamed take the new names too, so no old name is left.
+            // Old names are mapped once the map is complete, so the rows of projects that were not
+            // renamed take the new names too, and no old name is left.
             addSolutionConfigs = addSolutionConfigs.Select(c => solutionConfigsMap.ContainsKey(c) ? solutionConfigsMap[c] : c).Distinct().ToList();
 
             // Write out everything until the "GlobalSection(SolutionConfigurationPlatforms) = preSolution" line

@@ -1,0 +1,1 @@
+inline int game() { return 0; }
