@@ -1500,7 +1500,7 @@ namespace VS10Convert
 						string name = atts[i].Value;
 						// Includes are resolved against the project file's folder. An absolute
 						// Include is checked as is.
-						string fullpath = Path.Combine( Path.GetDirectoryName(_xmlFile.FileName), name );
+						string fullpath = Path.Combine( Path.GetDirectoryName(_xmlFile.FileName), name.Replace('\\', Path.DirectorySeparatorChar) );
 						if( !File.Exists(fullpath) )
 						{
 							//  Output is just the name, not the path, although the name may be relative..
