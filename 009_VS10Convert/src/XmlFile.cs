@@ -10,7 +10,7 @@ namespace VS10Convert
     /// Wraps one loaded XML document together with its file name and a namespace manager; derived
     /// classes register prefixes before using the XPath helpers.
     /// </summary>
-    public class XmlFile
+    public partial class XmlFile
     {
         protected XmlDocument document;
         protected XmlElement root;
@@ -36,7 +36,7 @@ namespace VS10Convert
             {
                 // Every load or parse failure is reported with this one message; the underlying
                 // exception is dropped.
-                throw new ApplicationException("Error: Failed to load XML file");
+                throw new ApplicationException("Failed to load XML file");
             }
 
             // keep track of the document root
