@@ -677,12 +677,12 @@ namespace AddSNCConfig
                     string xpath = "/VisualStudioProject/Configurations/Configuration[@Name='" + conf.Name + "']/Tool[@Name='VCPostBuildEventTool']";
                     string makeFself = GetAttribute(xpath, "CommandLine");
                     // Remove the "fself" step
-                    if ( makeFself.IndexOf( "make_fself" ) >= 0 )
+                    if ( makeFself != null && makeFself.IndexOf( "make_fself" ) >= 0 )
                         RemoveAttribute(xpath, "CommandLine");
 
                     string makeFselfDescr = GetAttribute(xpath, "Description");
                         // Remove the "fself" step
-                    if ( makeFselfDescr.IndexOf( "Fake Signing ELF" ) >= 0 )
+                    if ( makeFselfDescr != null && makeFselfDescr.IndexOf( "Fake Signing ELF" ) >= 0 )
                         RemoveAttribute(xpath, "Description");
 
                     xpath = "/VisualStudioProject/Configurations/Configuration[@Name='" + conf.Name + "']/Tool[@Name='VCLinkerTool']";
