@@ -45,6 +45,7 @@ namespace AddSNCConfig_GUI
 
             // Only the exception message is shown, then the whole application exits.
             MessageBox.Show(null, Properties.Resources.FatalError + t.Exception.Message, Properties.Resources.ApplicationTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            WizardTemplateFrm.bEndWizard = true;
             Application.Exit();
         }
     }
