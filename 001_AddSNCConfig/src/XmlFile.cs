@@ -47,8 +47,7 @@ namespace AddSNCConfig
 		/// </summary>
 		public void Save()
 		{
-			// Writes Windows-1252 through the attribute-indenting writer; the writer is not closed
-			// here.
+			// Writes Windows-1252 through the attribute-indenting writer.
 			StreamWriter sw = new StreamWriter(fileName, false, System.Text.Encoding.GetEncoding("Windows-1252"));
 		
 			//Used to set the old School XML format with attributes space-indented and on separate lines,
@@ -56,6 +55,7 @@ namespace AddSNCConfig
 			AttributeIndentingXmlTextWriter attXMl = new AttributeIndentingXmlTextWriter(sw);
 
 			document.Save(attXMl);
+			attXMl.Close();
 		}
 
 		/// <summary>
