@@ -200,12 +200,14 @@ namespace ToolsOptions
 		}
 
 		/// <summary>
-		/// Nothing is saved when the current user's key does not already exist; the key is not
-		/// created here.
+		/// Writes go only to the current user's key, creating it if missing.
 		/// </summary>
 		protected void SetVsiSetting(string Name, object Value)
 		{
 			RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\PriveTra\\ProDG VSI.NET", true);
+
+			if(key == null)
+				key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\PriveTra\\ProDG VSI.NET");
 
 			if(key != null)
 				key.SetValue(Name, Value);

@@ -371,12 +371,14 @@ namespace ToolsOptions
 		}
 
 		/// <summary>
-		/// Nothing is saved when the current user's key does not already exist; this method does
-		/// not create it.
+		/// Writes go only to the current user's key, creating it if missing.
 		/// </summary>
 		protected void SetVsiSetting(string Name, object Value)
 		{
 			RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\PriveTra\\ProDG VSI.NET", true);
+
+			if(key == null)
+				key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\PriveTra\\ProDG VSI.NET");
 
 			if(key != null)
 				key.SetValue(Name, Value);
