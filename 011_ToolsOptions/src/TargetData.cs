@@ -1,9 +1,9 @@
 namespace ToolsOptions
 {
     /// <summary>
-    /// One build target of the Directories page: the registry key under "Target Info" that holds
-    /// its lists, the value under "Supported" that enables it, the name shown in the target list,
-    /// and the include folders, library folders and default libraries being edited.
+    /// One build target of the Directories page: the console value under "Supported" that enables
+    /// it, the registry key under "Target Info" that holds its own lists, the name shown in the
+    /// target list, and the include folders, library folders and default libraries being edited.
     /// </summary>
     public class TargetData
     {
@@ -14,10 +14,10 @@ namespace ToolsOptions
         public string[] LibDirs = new string[] { "" };
         public string[] StdLibs = new string[] { "" };
 
-        public TargetData(string TargetKey, string Supported, string TargetName)
+        public TargetData(string Supported, string TargetKey, string TargetName)
         {
-            this.TargetKey = TargetKey;
             this.Supported = Supported;
+            this.TargetKey = TargetKey;
             this.TargetName = TargetName;
         }
     }
