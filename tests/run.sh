@@ -7,9 +7,10 @@ dotnet build Tools.sln -nologo -v q || exit 1
 runner=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 rm -f tests/bin/results.xml
 if [ -z "${DISPLAY:-}" ]; then   # WinForms tests need a display: start a virtual one
+  rm -f tests/bin/xvfb.display
   Xvfb -displayfd 3 -screen 0 1024x768x24 3>tests/bin/xvfb.display 2>/dev/null & xvfb=$!
   trap 'kill $xvfb' EXIT
-  for i in $(seq 50); do [ -s tests/bin/xvfb.display ] && break; sleep 0.1; done
+  for i in $(seq 200); do [ -s tests/bin/xvfb.display ] && break; sleep 0.1; done
   export DISPLAY=:$(cat tests/bin/xvfb.display)
 fi
 mono "$runner" tests/bin/Tests.dll -noshadow -parallel none -xml tests/bin/results.xml
