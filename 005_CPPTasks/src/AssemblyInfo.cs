@@ -35,12 +35,10 @@ using System.Runtime.InteropServices;
 //       relative to the project output directory which is
 //       %Project Directory%\obj\<configuration>. For example, if your KeyFile is
 //       located in the project directory, you would specify the AssemblyKeyFile 
-//       attribute as [assembly: AssemblyKeyFile("..\\..\\mykey.snk")]
 //   (*) Delay Signing is an advanced option - see the Microsoft .NET Framework
 //       documentation for more information on this.
 //
 [assembly: AssemblyDelaySign(false)]
 #pragma warning disable 1699
-[assembly: AssemblyKeyFile("..\\..\\..\\BELRAVEL.Build.WindowsUtil\\BELRAVEL.Build.WindowsUtil\\SonyCEPublicKeyPair.snk")]
 #pragma warning restore 1699
 [assembly: AssemblyKeyName("")]

@@ -37,7 +37,7 @@ namespace BELRAVEL.Build.CPPTasks.Common
             {
                 // A missing PATH makes Split throw on null. The outer catch turns that into ""
                 // instead of failing the build.
-                string[] paths = Environment.GetEnvironmentVariable("PATH").Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] paths = Environment.GetEnvironmentVariable("PATH").Split(new char[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string path in paths)
                 {
                     try
@@ -120,6 +120,8 @@ namespace BELRAVEL.Build.CPPTasks.Common
         {
             // Calls the Win32 GetFullPathName directly rather than Path.GetFullPath. Result: ""
             // when the full path reaches MAX_PATH, and an exception when the API fails.
+            // kernel32 is Windows only; elsewhere the full path comes from .NET.
+            if (Path.DirectorySeparatorChar != '\\') return Path.GetFullPath(path.Replace('\\', '/'));
             int iLastError = 0;
             int iBufferLength = HelperUtils.MAX_PATH;
             StringBuilder fileNameBuffer = new StringBuilder(iBufferLength + 1);

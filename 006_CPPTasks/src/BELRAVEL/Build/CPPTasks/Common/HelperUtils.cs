@@ -29,7 +29,7 @@ namespace BELRAVEL.Build.CPPTasks.Common
             {
                 path = Environment.GetEnvironmentVariable("PATH");
                 // Empty entries from doubled or trailing semicolons are dropped.
-                string[] paths = path.Split(new Char[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries);
+                string[] paths = path.Split(new Char[] { Path.PathSeparator }, System.StringSplitOptions.RemoveEmptyEntries);
                 foreach (string pathElement in paths)
                 {
                     // PATH entries may be quoted or padded with spaces, and both are trimmed
@@ -62,6 +62,8 @@ namespace BELRAVEL.Build.CPPTasks.Common
         /// <returns>absolute path that is returned in the specified format</returns>
         public static string NormalizePath(string path)
         {
+            // kernel32 is Windows only; elsewhere the full path comes from .NET.
+            if (Path.DirectorySeparatorChar != '\\') return Path.GetFullPath(path.Replace('\\', '/'));
             int errorCode = 0;
             int requiredBufferLength;
             int bufferLength = 0;
