@@ -77,6 +77,7 @@ static class Tool
             RedirectStandardError = true,
             RedirectStandardInput = stdin != null,
         };
+        info.EnvironmentVariables["LC_ALL"] = "C";
         using (var p = new Process { StartInfo = info })
         {
             p.OutputDataReceived += (s, e) => { if (e.Data != null) lock (p) onLine(e.Data); };
