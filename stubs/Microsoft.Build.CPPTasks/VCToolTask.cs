@@ -68,7 +68,7 @@ namespace Microsoft.Build.CPPTasks
                         return pair[1];
                 }
             }
-            Log.LogErrorFromResources("ArgumentOutOfRange", propertyName, value);
+            Log.LogErrorWithCodeFromResources("ArgumentOutOfRange", propertyName, value);
             return string.Empty;
         }
 

@@ -103,7 +103,7 @@ static class Tool
     }
 
     /// <summary>Runs main, printing a ToolException as "tool: error: text" with exit code 1.</summary>
-    public static int Main(Func<List<string>, int> main, string[] args)
+    public static int Start(Func<List<string>, int> main, string[] args)
     {
         try
         {

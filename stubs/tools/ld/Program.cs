@@ -6,6 +6,6 @@ static class Program
 {
     static int Main(string[] args)
     {
-        return Tool.Main(Linker.Link, args);
+        return Tool.Start(Linker.Link, args);
     }
 }

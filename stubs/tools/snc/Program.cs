@@ -16,7 +16,7 @@ static class Program
 
     static int Main(string[] args)
     {
-        return Tool.Main(Run, args);
+        return Tool.Start(Run, args);
     }
 
     static int Run(List<string> args)
