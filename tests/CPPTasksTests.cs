@@ -52,7 +52,7 @@ public class CPPTasksTests
 
     static string[] Compiled(string log, string tool)
     {
-        return Regex.Matches(log, Regex.Escape(tool) + @" -o obj/(\w+)\.o").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+        return Regex.Matches(log, Regex.Escape(tool) + @" -o (?:obj/)?(\w+)\.o").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
     }
 
     // An item list of one source with the object file it compiles to.
@@ -168,9 +168,12 @@ public class CPPTasksTests
     [Fact]
     public void TrackedCompileRebuildsWhenTheCommandLineChanges()
     {
-        string dir = Project(Tracked("GCCCL").Replace("/>", "PreprocessorDefinitions=\"$(Defs)\" />"), new[] { "GCCCL" }, new string[0]);
+        // Objects beside the project file: their .d files are found there too.
+        string dir = Project(Tracked("GCCCL").Replace("@(ClCompile)", "src/main.c;src/add.c").Replace("/>", "PreprocessorDefinitions=\"$(Defs)\" />"), new[] { "GCCCL" }, new string[0]);
         string proj = Path.Combine(dir, "p.proj");
         Assert.True(MSBuild(dir, out string log) == 0, log);
+        MSBuild(dir, out log);
+        Assert.Empty(Compiled(log, "ppu-lv2-gcc.exe"));
         File.WriteAllText(proj, File.ReadAllText(proj).Replace("<Tools>", "<Defs>FAST</Defs><Tools>"));
         MSBuild(dir, out log);
 

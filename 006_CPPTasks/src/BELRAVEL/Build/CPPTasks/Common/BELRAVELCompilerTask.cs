@@ -164,7 +164,7 @@ namespace BELRAVEL.Build.CPPTasks.Common
                     // In preprocess mode ObjectFile metadata points at the .i file, while
                     // ObjectFiles still reports the .o path; no DepFile metadata is set in this
                     // mode. For example, obj\a.o gives obj\a.i.
-                    string preProcFile = Path.GetDirectoryName(objFile) + "\\" + Path.GetFileNameWithoutExtension(objFile) + ".i";
+                    string preProcFile = Path.Combine(Path.GetDirectoryName(objFile), Path.GetFileNameWithoutExtension(objFile) + ".i");
                     source.SetMetadata("ObjectFile", preProcFile);
                     ObjectFiles[fileIndex++] = objFile;
                 }
@@ -179,7 +179,7 @@ namespace BELRAVEL.Build.CPPTasks.Common
                     // The dependency file sits beside the object and shares its base name, for
                     // example obj\a.o gives obj\a.d; ConstructReadTLog reads it back through the
                     // DepFile metadata.
-                    string depFile = Path.GetDirectoryName(objFile) + "\\" + Path.GetFileNameWithoutExtension(objFile) + ".d";
+                    string depFile = Path.Combine(Path.GetDirectoryName(objFile), Path.GetFileNameWithoutExtension(objFile) + ".d");
                     source.SetMetadata("ObjectFile", objFile);
                     source.SetMetadata("DepFile", depFile);
                     ObjectFiles[fileIndex++] = objFile;
