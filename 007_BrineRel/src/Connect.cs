@@ -804,31 +804,31 @@ namespace BrineRel
         /// <param term="cmdName">Name of the command</param>
         private void HandleDebugCommand(Configuration config, string cmdName)
         {
-            DebugType debugType = DebugType.Normal;
+            DebugType debugType = DebugType.START;
             switch (cmdName)
             {
                 case "Debug.Start":
                 case "ClassViewContextMenus.ClassViewProject.Debug.Startnewinstance":
-                    debugType = DebugType.Normal;
+                    debugType = DebugType.START;
                     _cursor = new FileCursorPosition();
                     break;
                 case "Debug.StepInto":
                 case "ClassViewContextMenus.ClassViewProject.Debug.StepIntonewinstance":
-                    debugType = DebugType.StepInto;
+                    debugType = DebugType.STEPINTO;
                     _cursor = new FileCursorPosition();
                     break;
                 case "Debug.StepOver":
-                    debugType = DebugType.StepOver;
+                    debugType = DebugType.STEPOVER;
                     _cursor = new FileCursorPosition();
                     break;
                 case "Debug.RunToCursor":
-                    debugType = DebugType.RunToCursor;
+                    debugType = DebugType.RUNTOCURSOR;
                     // Only Run To Cursor records the caret. Every other debug type resets _cursor,
                     // so an older cursor position is never passed to the debugger.
                     _cursor = GetCurrentCursor();
                     break;
                 default:
-                    debugType = DebugType.Normal;
+                    debugType = DebugType.START;
                     _cursor = new FileCursorPosition();
                     break;
             }
@@ -851,10 +851,10 @@ namespace BrineRel
                         // An unknown DebugType maps to a normal start. The default label shares
                         // the Normal case.
                         default:
-                        case DebugType.Normal: type = PostBuildTask.BuiltinType.DBGSTART.ToString(); break;
-                        case DebugType.StepInto: type = PostBuildTask.BuiltinType.STEPINTO.ToString(); break;
-                        case DebugType.StepOver: type = PostBuildTask.BuiltinType.STEPOVER.ToString(); break;
-                        case DebugType.RunToCursor: type = PostBuildTask.BuiltinType.RUNTOCURSOR.ToString(); break;
+                        case DebugType.START: type = PostBuildTask.BuiltinType.DBGSTART.ToString(); break;
+                        case DebugType.STEPINTO: type = PostBuildTask.BuiltinType.STEPINTO.ToString(); break;
+                        case DebugType.STEPOVER: type = PostBuildTask.BuiltinType.STEPOVER.ToString(); break;
+                        case DebugType.RUNTOCURSOR: type = PostBuildTask.BuiltinType.RUNTOCURSOR.ToString(); break;
                     }             
                     // The task must be stored before BuildProject is called, because OnBuildDone
                     // reads it when the build finishes.
@@ -1328,16 +1328,16 @@ namespace BrineRel
                         switch (type)
                         {
                             case PostBuildTask.BuiltinType.DBGSTART:
-                                DoDebuggerSession(config, DebugType.Normal);
+                                DoDebuggerSession(config, DebugType.START);
                                 break;
                             case PostBuildTask.BuiltinType.STEPINTO:
-                                DoDebuggerSession(config, DebugType.StepInto);
+                                DoDebuggerSession(config, DebugType.STEPINTO);
                                 break;
                             case PostBuildTask.BuiltinType.STEPOVER:
-                                DoDebuggerSession(config, DebugType.StepOver);
+                                DoDebuggerSession(config, DebugType.STEPOVER);
                                 break;
                             case PostBuildTask.BuiltinType.RUNTOCURSOR:
-                                DoDebuggerSession(config, DebugType.RunToCursor);
+                                DoDebuggerSession(config, DebugType.RUNTOCURSOR);
                                 break;
                             case PostBuildTask.BuiltinType.EXECUTE:
                                 DoExecuteSession(config);

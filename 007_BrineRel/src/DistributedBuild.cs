@@ -9,7 +9,6 @@ using System.Security.Principal;
 using System.Diagnostics;
 using Microsoft.Win32;
 
-using EnvDTE;
 
 namespace BrineRel {
 /// <summary>

@@ -397,7 +397,7 @@ namespace BrineRel
                         bool remouseconnectionmode = NGPDebuggerProperties.GetRemouseConnectionMode(config);
                         bool remouseconnectionsendall = NGPDebuggerProperties.GetRemouseConnectionSendAll(config);
                     
-                        bool execute = (type != DebugType.BREAK);
+                        bool execute = (type != DebugType.STEPINTO);
                         // The include list is passed as read, or replaced by the core dump config
                         // path for core dump sessions, and the Edit and Continue list is passed as
                         // it was read.

@@ -151,6 +151,26 @@ namespace BrineRel
 				return false;
 			}
 		}
+
+		// Settings of the PSVitaDebugger rule that the debug launch validates and passes on;
+		// read like the getters above, empty or false when the rule or the value is missing.
+		static string GetRuleString (Configuration config, string name)
+		{
+			try {
+				return GetDebuggerRule(config).GetEvaluatedPropertyValue(name).Trim();
+			} catch (Exception) {
+				return "";
+			}
+		}
+		public static string GetSourceFileExtension (Configuration config) { return GetRuleString(config, "LocalDebuggerSourceFileExtension"); }
+		public static string GetHeaderFileExtensions (Configuration config) { return GetRuleString(config, "LocalDebuggerHeaderFileExtensions"); }
+		public static string GetHeaderFilesPath (Configuration config) { return GetRuleString(config, "LocalDebuggerHeaderFilesPath").Trim(new char[]{'\"'}); }
+		public static string GetDebuggerType (Configuration config) { return GetRuleString(config, "LocalDebuggerType"); }
+		public static string GetNGPIncludes (Configuration config) { return GetRuleString(config, "LocalDebuggerIncludes"); }
+		public static string GetNGPEditAndContinueList (Configuration config) { return GetRuleString(config, "LocalDebuggerEditAndContinueList"); }
+		public static string GetDebuggerSwitches (Configuration config) { return GetRuleString(config, "LocalDebuggerCommandLine"); }
+		public static bool GetRemouseConnectionMode (Configuration config) { return GetRuleString(config, "LocalDebuggerRemouseConnectionMode") == "true"; }
+		public static bool GetRemouseConnectionSendAll (Configuration config) { return GetRuleString(config, "LocalDebuggerRemouseConnectionSendAll") == "true"; }
 	}
 
 }

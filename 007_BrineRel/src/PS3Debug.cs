@@ -65,9 +65,9 @@ namespace BrineRel
                     string prxpaths = PrxSearchPaths;
                     string spupaths = SpuSearchPaths;
 
-                    // Any type other than BREAK lets the program run on load; BREAK loads it and
+                    // Any type other than STEPINTO lets the program run on load; STEPINTO loads it and
                     // stops before it runs.
-                    bool execute = (type != DebugType.BREAK);
+                    bool execute = (type != DebugType.STEPINTO);
 
                     // The launch call is given the project directory, the switches and arguments,
                     // the file serving and home directories, the reset type, the debugger project
@@ -140,6 +140,7 @@ namespace BrineRel
                     // compiled-in constructor.
                     Guid guid = new Guid("756F11EA-A486-42AD-A104-579AC5A8CA06");
                     System.Type t = Type.GetTypeFromCLSID(guid);
+                    if (t.IsCOMObject && Type.GetType("Mono.Runtime") != null) t = typeof(externaldebuggerLib.PS3DebugSessionClass); // Mono has no COM class registry
                     _ps3dbg = ((externaldebuggerLib.PS3DebugSession)(System.Activator.CreateInstance(t)));
                     // The session is given the IDE automation object before it is returned, so no
                     // caller sees an uninitialised session.

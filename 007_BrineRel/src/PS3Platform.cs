@@ -6,13 +6,12 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 
-using BLTools;
 using EnvDTE;
 using EnvDTE80;
 using Microsoft.VisualStudio.CommandBars;
 using Microsoft.VisualStudio.VCProjectEngine;
 using Extensibility;
-using PriteNex;
+using Process = System.Diagnostics.Process;
 
 
 namespace BrineRel
@@ -33,7 +32,7 @@ namespace BrineRel
 
         public void Closing()
         {
-            if (_ps3dbg.IsDebuggerRunning)
+            if (IsInstalled && _ps3dbg.IsDebuggerRunning)
             {
                 // Closing is only prompted about while a debugger session is running; answering No
                 // leaves the session open.
