@@ -58,7 +58,7 @@ namespace BrineRel
 
         public bool IsPlatformConfiguration(Configuration config)
         {
-            return config.PlatformName == PLATFORM;
+            return config != null && config.PlatformName == PLATFORM;
         }
 
         public bool IsInstalled
