@@ -40,7 +40,7 @@ namespace BrineRel
 
 			List<IAboutToolInfo> toolList = new List<IAboutToolInfo>();
 			// Forward slashes are converted so the combined paths use one separator style.
-			belravelPs3Root = belravelPs3Root.Replace('/', '\\');
+			belravelPs3Root = belravelPs3Root.Replace('/', Path.DirectorySeparatorChar);
 			string toolPath	= Path.Combine(spsPs3Path, "bin");
 			string sdkInfo	= Path.Combine(belravelPs3Root, "version-SDK");
 			string snBinPath= Path.Combine(belravelPs3Root, "host-win32\\sn\\bin");

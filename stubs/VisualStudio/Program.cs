@@ -102,6 +102,8 @@ namespace VisualStudioStandIn
                 foreach (var h in AddIns) h.Connect(ext_ConnectMode.ext_cm_UISetup);
                 foreach (Action action in actions) action();
                 foreach (var h in AddIns) h.Disconnect(ext_DisconnectMode.ext_dm_UISetupComplete);
+                Console.WriteLine("[IDE] UI set up; add-in commands still registered: "
+                                  + string.Join(", ", _ide.Table.All.Where(c => c.AddIn != null).Select(c => c.Name).DefaultIfEmpty("none")));
                 return;
             }
 
@@ -123,7 +125,8 @@ namespace VisualStudioStandIn
             Raise("DTEEvents.OnBeginShutdown", () => _ide.EventSet.Dte.RaiseBeginShutdown());
             foreach (var h in AddIns) h.BeginShutdown();
             foreach (var h in AddIns) h.Disconnect(ext_DisconnectMode.ext_dm_HostShutdown);
-            Console.WriteLine("[IDE] shut down");
+            Console.WriteLine("[IDE] shut down; add-in commands still registered: "
+                              + string.Join(", ", _ide.Table.All.Where(c => c.AddIn != null).Select(c => c.Name).DefaultIfEmpty("none")));
         }
 
         private static void OpenSolution(string path, string config)

@@ -55,7 +55,7 @@ namespace VisualStudioStandIn
             {
                 case "dump":
                     Console.WriteLine("[Dialog] \"" + dialog.Text + "\"");
-                    if (dialog.Controls.OfType<Label>().Any() || dialog.Controls.Count > 3) Dump(dialog, "  ");
+                    if (!dialog.GetType().Name.Contains("MessageBox")) Dump(dialog, "  ");
                     else foreach (string text in MessageTexts(dialog)) Console.WriteLine("[Dialog]   message: " + text);
                     break;
                 case "set":
