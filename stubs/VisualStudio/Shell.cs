@@ -39,8 +39,26 @@ namespace VisualStudioStandIn
             ppPackage = (IVsPackage)Activator.CreateInstance(type);
             _loaded[guidPackage] = ppPackage;
             ppPackage.SetSite(Com.Wrap<IOleServiceProvider>(_ide));
-            Console.WriteLine("[IDE] package " + type.FullName + " {" + guidPackage + "} loaded and sited");
+            Console.WriteLine("[IDE] package " + type.FullName + " {" + guidPackage + "} (" + ProductName(type) + ") loaded and sited");
             return 0;
+        }
+
+        // The product name the registration attribute gives, "#<id>" naming a string of the package's VSPackage resources.
+        private static string ProductName(Type package)
+        {
+            var registration = package.GetCustomAttribute<Microsoft.VisualStudio.Shell.InstalledProductRegistrationAttribute>();
+            if (registration == null) return "no product registration";
+            string name = registration.ProductName ?? "";
+            if (!name.StartsWith("#")) return name;
+            try
+            {
+                string table = package.Assembly.GetManifestResourceNames().First(n => n.EndsWith("VSPackage.resources"));
+                return new System.Resources.ResourceManager(table.Substring(0, table.Length - 10), package.Assembly).GetString(name.Substring(1));
+            }
+            catch (Exception e)
+            {
+                return "product name " + name + " missing: " + e.Message;
+            }
         }
 
         private static Type FindPackageType(Guid guid)
