@@ -849,7 +849,7 @@ namespace BrineRel
                     switch(debugType)
                     {
                         // An unknown DebugType maps to a normal start. The default label shares
-                        // the Normal case.
+                        // the START case.
                         default:
                         case DebugType.START: type = PostBuildTask.BuiltinType.DBGSTART.ToString(); break;
                         case DebugType.STEPINTO: type = PostBuildTask.BuiltinType.STEPINTO.ToString(); break;
