@@ -13,8 +13,8 @@ namespace BrineRel
             {
                 string TunerPgm = ToolPath;
                 string TunerArgs = GetToolArgs(config);
-                // The quoted program path and its arguments are put together in FileName and
-                // logged to the debug output pane before the process starts.
+                // The program and its arguments are logged to the debug output pane before the
+                // process starts.
                 string debuggerCmdLine = string.Format("\"{0}\" {1}", TunerPgm, TunerArgs);
                 string msg = string.Format("{0} {1}\n", System.IO.Path.GetFileName(TunerPgm), TunerArgs);
                 DTEHelper.OutputText(msg, ResourceUtil.GetString("IDE_DebugOutputPane_Name"));
@@ -22,7 +22,8 @@ namespace BrineRel
                 // running after this method returns. Any failure is swallowed.
                 using (System.Diagnostics.Process Tuner = new System.Diagnostics.Process())
                 {
-                    Tuner.StartInfo.FileName = debuggerCmdLine;
+                    Tuner.StartInfo.FileName = TunerPgm;
+                    Tuner.StartInfo.Arguments = TunerArgs;
                     Tuner.StartInfo.UseShellExecute = false;
                     Tuner.StartInfo.CreateNoWindow = true;
                     Tuner.Start();
