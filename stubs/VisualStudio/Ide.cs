@@ -55,11 +55,13 @@ namespace VisualStudioStandIn
         public MainWindowModel MainWindow { get { return Window; } }
         public ToolWindowSet ToolWindows { get { return new ToolWindowSet(Output); } }
         public vsIDEMode Mode { get { return IdeMode; } }
-        public object ActiveSolutionProjects { get { return TheSolution.SelectedProjects(); } }
-        public SelectionList SelectedItems { get { return new SelectionList(); } }
-        public DocumentList Documents { get { return new DocumentList(); } }
-        public object ActiveDocument { get { return null; } }
-        public FileOpener ItemOperations { get { return new FileOpener(Output); } }
+        public EditorModel Editor { get; } = new EditorModel();
+        public object ActiveSolutionProjects { get { return Editor.SelectedProjects(TheSolution); } }
+        public SelectionList SelectedItems { get { return new SelectionList(Editor); } }
+        public DocumentList Documents { get { return new DocumentList(Editor); } }
+        public DocumentModel ActiveDocument { get { return Editor.Active; } }
+        public FileOpener ItemOperations { get { return new FileOpener(Editor); } }
+        public object GetObject(string Name) { return Name == "VCProjects" ? new VCProjectsObject(TheSolution) : throw new ArgumentException("No object " + Name); }
 
         // DTE.Properties["Environment", page]: the IDE's own options.
         public OptionPage get_Properties(string Category, string Page)
@@ -280,33 +282,6 @@ namespace VisualStudioStandIn
         public void OutputString(string Text) { _window.Write(this, Text); }
         public void Clear() { Text.Clear(); Console.WriteLine("[Output " + Name + "] (cleared)"); }
         public void Activate() { }
-    }
-
-    [Com(typeof(SelectedItems))]
-    class SelectionList : IEnumerable
-    {
-        public int Count { get { return 0; } }
-        public IEnumerator GetEnumerator() { return new object[0].GetEnumerator(); }
-    }
-
-    [Com(typeof(Documents))]
-    class DocumentList : IEnumerable
-    {
-        public int Count { get { return 0; } }
-        public IEnumerator GetEnumerator() { return new object[0].GetEnumerator(); }
-    }
-
-    /// <summary>ItemOperations: opening a file in an editor is shown as a line on stdout.</summary>
-    [Com(typeof(ItemOperations))]
-    class FileOpener
-    {
-        private readonly OutputWindowModel _output;
-        public FileOpener(OutputWindowModel output) { _output = output; }
-        public object OpenFile(string FileName, string ViewKind = "{00000000-0000-0000-0000-000000000000}")
-        {
-            Console.WriteLine("[IDE] opened file " + FileName);
-            return null;
-        }
     }
 
     /// <summary>IVsAppCommandLine: the /Name value options the IDE was started with.</summary>

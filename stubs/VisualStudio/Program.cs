@@ -9,8 +9,10 @@
 // devenv.exe [x.sln] /AddIn <file.AddIn> [/ConnectMode UISetup|Startup|AfterStartup|CommandLine]
 //            [/Config "Debug|PS3"] [/Command "<name> [args]"]... [/ListCommands]
 //            [/OptionsPage <assembly> <class>] [/ToolsOptions "<Category>\<SubCategory>"]
-//            [/Script "<step>;<step>..."] [/<Option> <value>]...
-// Actions (/Command, /ListCommands, /OptionsPage, /ToolsOptions) run in the order given.
+//            [/Script "<step>;<step>..."] [/Edit <file>[:line[:col]]] [/Select "<file>;..."]
+//            [/StartupProject <name>] [/WaitFor <text>] [/<Option> <value>]...
+// Actions (/Command, /ListCommands, /OptionsPage, /ToolsOptions, /Edit, /Select, /StartupProject,
+// /WaitFor) run in the order given.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -59,6 +61,10 @@ namespace VisualStudioStandIn
                     case "listcommands": actions.Add(ListCommands); break;
                     case "optionspage": { string asm = next(), cls = next(); actions.Add(() => OptionsPages.Open(asm, cls)); break; }
                     case "toolsoptions": { string page = next(); actions.Add(() => OptionsPages.OpenNamed(page, AddIns)); break; }
+                    case "edit": { string file = next(); actions.Add(() => EditorModel.Edit(file)); break; }
+                    case "select": { string files = next(); actions.Add(() => EditorModel.Select(files)); break; }
+                    case "startupproject": { string name = next(); actions.Add(() => EditorModel.SetStartup(name)); break; }
+                    case "waitfor": { string text = next(); actions.Add(() => EditorModel.WaitFor(text)); break; }
                     default:
                         options[a.Substring(1)] = i + 1 < args.Length && !args[i + 1].StartsWith("/") && !args[i + 1].EndsWith(".sln") ? args[++i] : "";
                         break;

@@ -31,7 +31,7 @@ namespace VisualStudioStandIn
     }
 
     [Com(typeof(VCProject))]
-    class VCProjectModel
+    partial class VCProjectModel
     {
         private readonly ProjectModel _project;
         private readonly List<VCConfigModel> _configs;
@@ -50,7 +50,7 @@ namespace VisualStudioStandIn
     }
 
     [Com(typeof(VCConfiguration))]
-    class VCConfigModel
+    partial class VCConfigModel
     {
         private static readonly string[] ToolRules = { "CL", "Link", "Lib" };
         private readonly ProjectModel _project;
