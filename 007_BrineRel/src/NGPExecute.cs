@@ -36,7 +36,8 @@ namespace BrineRel
 
                     // Disposing the Process object at the end of the block does not stop the tool;
                     // it keeps running on its own.
-                    using (_runProc = new Process())
+                    _runProc = new Process();
+                    using (Type.GetType("Mono.Runtime") == null ? _runProc : null) // Mono stops the output reads when a Process is disposed
                     {
                         _runProc.StartInfo.FileName = toolpath;
                         _runProc.StartInfo.Arguments = toolargs;

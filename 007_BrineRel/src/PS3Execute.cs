@@ -30,7 +30,8 @@ namespace BrineRel
                     // The using block disposes the Process object on exit, but that does not stop
                     // the launched tool, which keeps running with its output still read
                     // asynchronously.
-                    using (_runProc = new Process())
+                    _runProc = new Process();
+                    using (Type.GetType("Mono.Runtime") == null ? _runProc : null) // Mono stops the output reads when a Process is disposed
                     {
                         _runProc.StartInfo.FileName = toolpath;
                         _runProc.StartInfo.Arguments = toolargs;
