@@ -1,6 +1,7 @@
 // Stand-in for the PS3 debugger's COM library (externaldebuggerLib): the session object the add-in
 // drives. Called members only. It runs no debugger; it prints each request it gets, so a run shows
 // what the debugger was asked to load, open or run, and counts as running once a Debug was asked.
+// The library comes with the PS3 tools: without them (SN_PS3_PATH unset) the class is not registered.
 using System;
 using System.Runtime.InteropServices;
 
@@ -26,6 +27,12 @@ namespace externaldebuggerLib
     public class PS3DebugSessionClass : PS3DebugSession
     {
         private bool _running;
+
+        public PS3DebugSessionClass()
+        {
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SN_PS3_PATH")))
+                throw new COMException("Class not registered", unchecked((int)0x80040154));
+        }
 
         private static void Say(string text)
         {
