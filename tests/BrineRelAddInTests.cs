@@ -6,7 +6,7 @@ using Xunit;
 
 // The add-in as the IDE stand-in (devenv.exe) loads it from BrineRel.AddIn, under a private Xvfb
 // display, with the registry and the SDK folders in a temp folder.
-public class BrineRelAddInTests : IClassFixture<BrineRelAddInTests.Display>
+public partial class BrineRelAddInTests : IClassFixture<BrineRelAddInTests.Display>
 {
     public class Display : IDisposable
     {
