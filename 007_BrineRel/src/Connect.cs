@@ -648,9 +648,9 @@ namespace BrineRel
                     return;
                 case "PreprocessFiles":
                     // PreprocessToFile is set on the projects before the compile is started.
-                    // OnBuildDone clears it again.
+                    // OnBuildDone clears it again, or it is cleared at once when no compile starts.
                     SetupPreprocessBuild();
-                    HandlePreprocessCommand(_config);
+                    if (!HandlePreprocessCommand(_config)) RevertPreprocessBuild();
                     handled = true;
                     return;
                 case "DisassembleFiles":
