@@ -163,7 +163,7 @@ namespace BrineRel
                 // Quotes and spaces are trimmed because the variable may be stored quoted; if it
                 // is unset this throws and the method returns false.
                 string psp2sdkroot = Environment.GetEnvironmentVariable("BELRAVEL_PSP2_SDK_DIR").Trim(new char[] {'"', ' '});
-                string psp2binpath = Path.Combine(psp2sdkroot, "host_tools\\build\\bin\\psp2bin.exe");
+                string psp2binpath = Path.Combine(psp2sdkroot, "host_tools\\build\\bin\\psp2bin.exe".Replace('\\', Path.DirectorySeparatorChar));
                 if(!File.Exists(psp2binpath))
                     return false;
                 

@@ -169,7 +169,7 @@ namespace BrineRel
                 // the copy in the platform folder, and gives up with false if neither exists.
                 // BELRAVEL_PS3_ROOT being unset makes Trim throw, which the catch below turns into
                 // false.
-                string ps3binExe =  Path.Combine(PS3RootDir, @"host-win32\sn\bin\ps3bin.exe");
+                string ps3binExe =  Path.Combine(PS3RootDir, @"host-win32\sn\bin\ps3bin.exe".Replace('\\', Path.DirectorySeparatorChar));
                 if (!File.Exists(ps3binExe))
                 {
                     ps3binExe = Path.Combine(PlatformPath, "ps3bin.exe");     //should be SN but wasn't found
