@@ -72,7 +72,7 @@ namespace BrineRel
                 string projectdirectorypath = DTEHelper.DTE.Solution.Projects.Item(1).FullName;
                 // Keeps the folder of the first project in the solution, which may not be the
                 // project being debugged, with no trailing backslash.
-                projectdirectorypath = projectdirectorypath.Substring(0, projectdirectorypath.LastIndexOfAny(new char[] { '\\' }));
+                projectdirectorypath = projectdirectorypath.Substring(0, projectdirectorypath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }));
 
                 // get the file extension mapping settings from the property pages
                 // these settings are used to do some validating of the paths to source and header files

@@ -276,7 +276,7 @@ namespace BrineRel
             switch(cmd)
             {
                 case "AttachToProcess":
-                    // varIn must hold a quoted program path followed by a process id; a null varIn
+                    // varIn must hold a quoted target name followed by a process id; a null varIn
                     // throws here.
                     return AttachToProcess(varIn.ToString());
             }
@@ -470,7 +470,7 @@ namespace BrineRel
             try
             {
                 IsProDGPackageLoaded(true);
-                // Expected form: "path" pid; the pid may be decimal or hex with a 0x prefix. Any
+                // Expected form: "target" pid; the pid may be decimal or hex with a 0x prefix. Any
                 // parse failure returns false.
                 int i1 = args.IndexOf('"');
                 int i2 = args.IndexOf('"', i1+1);
@@ -483,11 +483,11 @@ namespace BrineRel
                     pid = int.Parse(pidstr.Substring(2), System.Globalization.NumberStyles.AllowHexSpecifier);
                 else
                     pid = int.Parse(pidstr);
-                string elfpath = args.Substring(i1+1, i2-i1-1);
+                string target = args.Substring(i1+1, i2-i1-1);
 
                 // If the package could not be loaded, _package is null, the call throws, and the
                 // method returns false.
-                _package.DebugAttach(elfpath, pid);
+                _package.DebugAttach(target, pid);
                 return true;
             }
             catch(Exception e1){}

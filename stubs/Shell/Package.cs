@@ -1,6 +1,7 @@
 // Stand-in for Microsoft.VisualStudio.Shell (the managed package framework) as the debugger
 // package uses it: the Package base class (SetSite -> Initialize, GetService through the site),
-// VsShellUtilities.LaunchDebugger and the registration attributes the package carries.
+// VsShellUtilities.LaunchDebugger (handing the IDE a DebugTargetBlock: VsDebugTargetInfo with its
+// strings as BSTR pointers, which Mono can marshal) and the registration attributes the package carries.
 // The real Microsoft.VisualStudio.Shell.15.0 Package needs WPF and cannot be sited under Mono.
 using System;
 using System.Runtime.InteropServices;
@@ -72,19 +73,71 @@ namespace Microsoft.VisualStudio.Shell
         {
             IVsDebugger debugger = provider.GetService(typeof(SVsShellDebugger)) as IVsDebugger;
             if (debugger == null) throw new InvalidOperationException("The IDE has no debugger service.");
-            IntPtr ptr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(VsDebugTargetInfo)));
+            // Mono cannot marshal the structure's BSTR fields: the block has its layout, with the
+            // strings as BSTR pointers.
+            var block = new DebugTargetBlock(dbgTargetInfo);
+            IntPtr ptr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(DebugTargetBlock)));
             try
             {
-                Marshal.StructureToPtr(dbgTargetInfo, ptr, false);
+                Marshal.StructureToPtr(block, ptr, false);
                 int hr = debugger.LaunchDebugTargets(1, ptr);
                 if (hr != 0) Marshal.ThrowExceptionForHR(hr);
             }
             finally
             {
-                Marshal.DestroyStructure(ptr, typeof(VsDebugTargetInfo));
+                block.Free();
                 Marshal.FreeCoTaskMem(ptr);
             }
         }
+    }
+
+    /// <summary>VsDebugTargetInfo as laid out in memory, its BSTR fields as pointers.</summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 8)]
+    public struct DebugTargetBlock
+    {
+        public uint cbSize;
+        public IntPtr bstrRemoteMachine;
+        public DEBUG_LAUNCH_OPERATION dlo;
+        public IntPtr bstrMdmRegisteredName;
+        public Guid clsidCustom;
+        public IntPtr bstrExe, bstrArg, bstrCurDir, bstrEnv;
+        public Guid clsidPortSupplier;
+        public IntPtr bstrPortName, bstrOptions;
+        public uint grfLaunch;
+        public IntPtr hStdInput, hStdOutput, hStdError;
+        public uint dwClsidCount;
+        public IntPtr pClsidList;
+        public int fSendStdoutToOutputWindow;
+
+        public DebugTargetBlock(VsDebugTargetInfo i)
+        {
+            cbSize = (uint)Marshal.SizeOf(typeof(DebugTargetBlock)); dlo = i.dlo; clsidCustom = i.clsidCustom; clsidPortSupplier = i.clsidPortSupplier;
+            bstrRemoteMachine = B(i.bstrRemoteMachine); bstrMdmRegisteredName = B(i.bstrMdmRegisteredName); bstrExe = B(i.bstrExe); bstrArg = B(i.bstrArg);
+            bstrCurDir = B(i.bstrCurDir); bstrEnv = B(i.bstrEnv); bstrPortName = B(i.bstrPortName); bstrOptions = B(i.bstrOptions);
+            grfLaunch = i.grfLaunch; hStdInput = i.hStdInput; hStdOutput = i.hStdOutput; hStdError = i.hStdError;
+            dwClsidCount = i.dwClsidCount; pClsidList = i.pClsidList; fSendStdoutToOutputWindow = i.fSendStdoutToOutputWindow;
+        }
+
+        public VsDebugTargetInfo ToInfo()
+        {
+            return new VsDebugTargetInfo
+            {
+                cbSize = cbSize, dlo = dlo, clsidCustom = clsidCustom, clsidPortSupplier = clsidPortSupplier,
+                bstrRemoteMachine = S(bstrRemoteMachine), bstrMdmRegisteredName = S(bstrMdmRegisteredName), bstrExe = S(bstrExe), bstrArg = S(bstrArg),
+                bstrCurDir = S(bstrCurDir), bstrEnv = S(bstrEnv), bstrPortName = S(bstrPortName), bstrOptions = S(bstrOptions),
+                grfLaunch = grfLaunch, hStdInput = hStdInput, hStdOutput = hStdOutput, hStdError = hStdError,
+                dwClsidCount = dwClsidCount, pClsidList = pClsidList, fSendStdoutToOutputWindow = fSendStdoutToOutputWindow
+            };
+        }
+
+        public void Free()
+        {
+            foreach (IntPtr p in new[] { bstrRemoteMachine, bstrMdmRegisteredName, bstrExe, bstrArg, bstrCurDir, bstrEnv, bstrPortName, bstrOptions })
+                if (p != IntPtr.Zero) Marshal.FreeBSTR(p);
+        }
+
+        private static IntPtr B(string s) { return s == null ? IntPtr.Zero : Marshal.StringToBSTR(s); }
+        private static string S(IntPtr p) { return p == IntPtr.Zero ? null : Marshal.PtrToStringBSTR(p); }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]

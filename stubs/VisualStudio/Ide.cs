@@ -13,7 +13,7 @@ using IOleServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
 namespace VisualStudioStandIn
 {
     [Com(typeof(DTE2), typeof(DTE), typeof(IOleServiceProvider))]
-    class Ide
+    partial class Ide
     {
         private readonly Dictionary<Guid, object> _services = new Dictionary<Guid, object>();
 
@@ -33,6 +33,7 @@ namespace VisualStudioStandIn
             _services[typeof(SVsAppCommandLine).GUID] = cmdline;
             _services[typeof(IVsAppCommandLine).GUID] = cmdline;
             _services[typeof(Microsoft.VisualStudio.Shell.Interop.SDTE).GUID] = this;
+            AddDebugger(options);
         }
 
         public CommandBarSet Bars { get; }

@@ -108,6 +108,7 @@ namespace VisualStudioStandIn
             }
 
             foreach (var h in AddIns.Where(h => modeOf(h) != ext_ConnectMode.ext_cm_AfterStartup)) h.Connect(modeOf(h));
+            _ide.Shell.LoadCommandLinePackages(_ide.CommandLineOptions);
             foreach (var h in AddIns.Where(h => h.Loaded)) h.StartupComplete();
             Raise("DTEEvents.OnStartupComplete", () => _ide.EventSet.Dte.RaiseStartupComplete());
             if (solution != null) OpenSolution(solution, config);

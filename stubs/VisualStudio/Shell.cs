@@ -12,7 +12,7 @@ using IOleServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
 namespace VisualStudioStandIn
 {
     [Com(typeof(IVsShell))]
-    class ShellModel
+    partial class ShellModel
     {
         private readonly Ide _ide;
         private readonly Dictionary<Guid, IVsPackage> _loaded = new Dictionary<Guid, IVsPackage>();

@@ -15,7 +15,7 @@ using EnvDTE80;
 namespace VisualStudioStandIn
 {
     [Com(typeof(Solution), typeof(Solution2))]
-    class SolutionModel
+    partial class SolutionModel
     {
         private readonly Ide _ide;
         public SolutionModel(Ide ide) { _ide = ide; Build = new SolutionBuildModel(this); }

@@ -67,8 +67,7 @@ namespace BELRAVEL
 
         /// <summary>
         /// Finds the DTE for this process in the running object table by its display name and
-        /// caches it. Returns null when none is found or on any error, and the next call searches
-        /// again.
+        /// caches it. Returns null when none is found, and the next call searches again.
         /// </summary>
         private DTE2 GetDteObject()
         {
@@ -103,7 +102,9 @@ namespace BELRAVEL
             }
             catch (Exception)
             {
-                return null;
+                // Without the running object table (ole32 missing under Mono) the IDE's own SDTE
+                // service gives the same DTE.
+                return _dte = GetService(typeof(SDTE)) as DTE2;
             }
         }
 
