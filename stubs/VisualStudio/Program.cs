@@ -9,8 +9,8 @@
 // devenv.exe [x.sln] /AddIn <file.AddIn> [/ConnectMode UISetup|Startup|AfterStartup|CommandLine]
 //            [/Config "Debug|PS3"] [/Command "<name> [args]"]... [/ListCommands]
 //            [/OptionsPage <assembly> <class>] [/ToolsOptions "<Category>\<SubCategory>"]
-//            [/Script "<step>;<step>..."] [/<Option> <value>]...
-// Actions (/Command, /ListCommands, /OptionsPage, /ToolsOptions) run in the order given.
+//            [/Script "<step>;<step>..."] [/Macro <assembly> <Class.Method>] [/<Option> <value>]...
+// Actions (/Command, /ListCommands, /OptionsPage, /ToolsOptions, /Macro) run in the order given.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -57,6 +57,7 @@ namespace VisualStudioStandIn
                     case "script": script = next(); break;
                     case "command": { string c = next(); actions.Add(() => RunCommandLine(c)); break; }
                     case "listcommands": actions.Add(ListCommands); break;
+                    case "macro": { string asm = next(), method = next(); actions.Add(() => Macros.Run(asm, method)); break; }
                     case "optionspage": { string asm = next(), cls = next(); actions.Add(() => OptionsPages.Open(asm, cls)); break; }
                     case "toolsoptions": { string page = next(); actions.Add(() => OptionsPages.OpenNamed(page, AddIns)); break; }
                     default:
