@@ -48,7 +48,7 @@ namespace VisualStudioStandIn
             {
                 string a = args[i];
                 Func<string> next = () => i + 1 < args.Length ? args[++i] : throw new ArgumentException(a + " needs a value");
-                if (!a.StartsWith("/")) { solution = a; continue; }
+                if (!a.StartsWith("/") || a.EndsWith(".sln")) { solution = a; continue; }
                 switch (a.Substring(1).ToLowerInvariant())
                 {
                     case "addin": addins.Add(next()); break;
@@ -61,7 +61,7 @@ namespace VisualStudioStandIn
                     case "optionspage": { string asm = next(), cls = next(); actions.Add(() => OptionsPages.Open(asm, cls)); break; }
                     case "toolsoptions": { string page = next(); actions.Add(() => OptionsPages.OpenNamed(page, AddIns)); break; }
                     default:
-                        options[a.Substring(1)] = i + 1 < args.Length && !args[i + 1].StartsWith("/") && !args[i + 1].EndsWith(".sln") ? args[++i] : "";
+                        options[a.Substring(1)] = i + 1 < args.Length && (!args[i + 1].StartsWith("/") || System.IO.File.Exists(args[i + 1])) && !args[i + 1].EndsWith(".sln") ? args[++i] : "";
                         break;
                 }
             }
