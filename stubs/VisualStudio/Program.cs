@@ -9,10 +9,10 @@
 // devenv.exe [x.sln] /AddIn <file.AddIn> [/ConnectMode UISetup|Startup|AfterStartup|CommandLine]
 //            [/Config "Debug|PS3"] [/Command "<name> [args]"]... [/ListCommands]
 //            [/OptionsPage <assembly> <class>] [/ToolsOptions "<Category>\<SubCategory>"]
-//            [/Script "<step>;<step>..."] [/Edit <file>[:line[:col]]] [/Select "<file>;..."]
-//            [/StartupProject <name>] [/WaitFor <text>] [/<Option> <value>]...
-// Actions (/Command, /ListCommands, /OptionsPage, /ToolsOptions, /Edit, /Select, /StartupProject,
-// /WaitFor) run in the order given.
+//            [/Script "<step>;<step>..."] [/Macro <assembly> <Class.Method>] [/Edit <file>[:line[:col]]]
+//            [/Select "<file>;..."] [/StartupProject <name>] [/WaitFor <text>] [/<Option> <value>]...
+// Actions (/Command, /ListCommands, /OptionsPage, /ToolsOptions, /Macro, /Edit, /Select,
+// /StartupProject, /WaitFor) run in the order given.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -50,7 +50,7 @@ namespace VisualStudioStandIn
             {
                 string a = args[i];
                 Func<string> next = () => i + 1 < args.Length ? args[++i] : throw new ArgumentException(a + " needs a value");
-                if (!a.StartsWith("/")) { solution = a; continue; }
+                if (!a.StartsWith("/") || a.EndsWith(".sln")) { solution = a; continue; }
                 switch (a.Substring(1).ToLowerInvariant())
                 {
                     case "addin": addins.Add(next()); break;
@@ -59,6 +59,7 @@ namespace VisualStudioStandIn
                     case "script": script = next(); break;
                     case "command": { string c = next(); actions.Add(() => RunCommandLine(c)); break; }
                     case "listcommands": actions.Add(ListCommands); break;
+                    case "macro": { string asm = next(), method = next(); actions.Add(() => Macros.Run(asm, method)); break; }
                     case "optionspage": { string asm = next(), cls = next(); actions.Add(() => OptionsPages.Open(asm, cls)); break; }
                     case "toolsoptions": { string page = next(); actions.Add(() => OptionsPages.OpenNamed(page, AddIns)); break; }
                     case "edit": { string file = next(); actions.Add(() => EditorModel.Edit(file)); break; }
@@ -66,7 +67,7 @@ namespace VisualStudioStandIn
                     case "startupproject": { string name = next(); actions.Add(() => EditorModel.SetStartup(name)); break; }
                     case "waitfor": { string text = next(); actions.Add(() => EditorModel.WaitFor(text)); break; }
                     default:
-                        options[a.Substring(1)] = i + 1 < args.Length && !args[i + 1].StartsWith("/") && !args[i + 1].EndsWith(".sln") ? args[++i] : "";
+                        options[a.Substring(1)] = i + 1 < args.Length && (!args[i + 1].StartsWith("/") || System.IO.File.Exists(args[i + 1])) && !args[i + 1].EndsWith(".sln") ? args[++i] : "";
                         break;
                 }
             }
@@ -114,6 +115,7 @@ namespace VisualStudioStandIn
             }
 
             foreach (var h in AddIns.Where(h => modeOf(h) != ext_ConnectMode.ext_cm_AfterStartup)) h.Connect(modeOf(h));
+            _ide.Shell.LoadCommandLinePackages(_ide.CommandLineOptions);
             foreach (var h in AddIns.Where(h => h.Loaded)) h.StartupComplete();
             Raise("DTEEvents.OnStartupComplete", () => _ide.EventSet.Dte.RaiseStartupComplete());
             if (solution != null) OpenSolution(solution, config);
