@@ -208,9 +208,10 @@ namespace VisualStudioStandIn
     [Com(typeof(Property))]
     class OptionValue
     {
-        public OptionValue(string name, object value) { Name = name; Value = value; }
+        private object _value;
+        public OptionValue(string name, object value) { Name = name; _value = value; }
         public string Name { get; }
-        public object Value { get; set; }
+        public object Value { get { return _value; } set { _value = value; Console.WriteLine("[IDE] option " + Name + " = " + value); } }
     }
 
     [Com(typeof(ToolWindows))]

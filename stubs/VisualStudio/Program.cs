@@ -133,6 +133,7 @@ namespace VisualStudioStandIn
         {
             _ide.TheSolution.Open(path);
             if (config != null) _ide.TheSolution.SetActive(config);
+            Builder.LoadProjects(_ide.TheSolution);
             var s = _ide.TheSolution;
             Console.WriteLine("[IDE] opened solution " + s.FullName + ": " + string.Join(", ", s.ProjectList.Select(p => p.Name + " (" + string.Join(", ", p.ConfigList.Select(c => c.FullName)) + ")"))
                               + "; active configuration " + (s.Active == null ? "none" : s.Active.FullName));
@@ -184,6 +185,7 @@ namespace VisualStudioStandIn
                 Console.WriteLine("[IDE] command " + command.Name + " was taken over by an add-in");
             else if (owner != null)
                 owner.Exec(command.Name, args);
+            else if (Builder.RunCommand(command.Name)) { }
             else
                 Console.WriteLine("[IDE] command " + command.Name + " ran (the stand-in does nothing more for it)");
             Raise("CommandEvents.AfterExecute", () => _ide.EventSet.Commands.RaiseAfter(command.Guid, command.ID, args, null));

@@ -114,7 +114,7 @@ namespace VisualStudioStandIn
     }
 
     [Com(typeof(SolutionBuild), typeof(SolutionBuild2))]
-    class SolutionBuildModel
+    partial class SolutionBuildModel
     {
         private readonly SolutionModel _solution;
         public SolutionBuildModel(SolutionModel solution) { _solution = solution; }

@@ -84,7 +84,7 @@ namespace VisualStudioStandIn
             }
         }
 
-        public bool UpToDate { get { return File.Exists(Evaluate("$(TargetPath)")); } }
+        public bool UpToDate { get { return Builder.UpToDate(_project, Evaluate("$(TargetPath)")); } }
 
         // $(Name) macros: the configuration's properties, the IDE's own macros, then the environment.
         public string Evaluate(string In)
