@@ -31,6 +31,7 @@ namespace BrineRel
         private bool _devenvinvoked;
         private bool _building;
         private bool _distributedbuild;
+        private bool _redirecting;
         private bool _preprocessbuild;
         private CommandBar _vsiToolbar;
         private FileCursorPosition _cursor = new FileCursorPosition();
@@ -1685,14 +1686,16 @@ namespace BrineRel
                     // The check on _distributedbuild stops re-entry. The distributed command first
                     // sets _distributedbuild in SetupDistributedBuild and then issues
                     // Build.BuildSolution again, which passes through here a second time. Without
-                    // the check, the redirect would repeat.
-                    if (!_distributedbuild && DistributedBuild.IsBuildAvailable && AnyActiveBelravelPlatformConfigs)
+                    // the check, the redirect would repeat; _redirecting stops it when the session
+                    // could not start and the distributed command builds locally.
+                    if (!_distributedbuild && !_redirecting && DistributedBuild.IsBuildAvailable && AnyActiveBelravelPlatformConfigs)
                     {
                         object AlwaysBuildDistrib = GlobalSettings.GetVsiSetting(GlobalSettings.ID.AlwaysBuildDistrib);
                         // The redirect happens only when AlwaysBuildDistrib was stored and parses
                         // as true. A missing setting keeps the IDE's normal build.
                         if (AlwaysBuildDistrib != null && bool.Parse(AlwaysBuildDistrib.ToString()))
                         {
+                            _redirecting = true;
                             if (command.Name == "Build.BuildSolution")
                             {
                                 _dte.ExecuteCommand("BrineRel.Connect.BuildSolutionDistributed", "");
@@ -1701,6 +1704,7 @@ namespace BrineRel
                             {
                                 _dte.ExecuteCommand("BrineRel.Connect.RebuildSolutionDistributed", "");
                             }
+                            _redirecting = false;
                             CancelDefault = true;
                         }
                     }
@@ -1713,11 +1717,12 @@ namespace BrineRel
                 case "ClassViewContextMenus.ClassViewProject.Rebuild":
                     // The same re-entry guard as for solution builds. The project-level
                     // distributed commands end by executing these same Build.* commands.
-                    if (!_distributedbuild && DistributedBuild.IsBuildAvailable && DTEHelper.FirstSelectedProject != null)
+                    if (!_distributedbuild && !_redirecting && DistributedBuild.IsBuildAvailable && DTEHelper.FirstSelectedProject != null)
                     {
                         object AlwaysBuildDistrib = GlobalSettings.GetVsiSetting(GlobalSettings.ID.AlwaysBuildDistrib);
                         if (AlwaysBuildDistrib != null && bool.Parse(AlwaysBuildDistrib.ToString()))
                         {
+                            _redirecting = true;
                             switch (command.Name)
                             {
                                 case "Build.BuildSelection":
@@ -1735,6 +1740,7 @@ namespace BrineRel
                                     _dte.ExecuteCommand("BrineRel.Connect.RebuildProjectOnlyDistributed", "");
                                     break;
                             }
+                            _redirecting = false;
                             CancelDefault = true;
                         }
                     }

@@ -79,7 +79,7 @@ static class DistributedBuild
       if (!string.IsNullOrEmpty(rootdir))
       {
         string binpath = Path.Combine(rootdir, "Common\\SN-DBS\\bin");
-        if (File.Exists(binpath + "\\" + DbsV2Stub))
+        if (File.Exists((binpath + "\\" + DbsV2Stub).Replace('\\', Path.DirectorySeparatorChar)))
           return binpath;
       }
       // expect old style
@@ -87,7 +87,7 @@ static class DistributedBuild
       if (!string.IsNullOrEmpty(sncommonpath))
       {
         string stripped = Path.Combine(sncommonpath, "bin");
-        if (File.Exists(stripped + "\\" + DbsV2Stub))
+        if (File.Exists((stripped + "\\" + DbsV2Stub).Replace('\\', Path.DirectorySeparatorChar)))
           return stripped;
       }
       return "";
@@ -286,7 +286,7 @@ static class DistributedBuild
       }
       else if (_master != null)
       {
-        _master.Kill();
+        if (!_master.HasExited) _master.Kill();
         _master = null;
       }
       return true;
@@ -427,7 +427,7 @@ static class DistributedBuild
       }
       else if (_master != null)
       {
-        _master.Kill();
+        if (!_master.HasExited) _master.Kill();
         _master = null;
       }
       return true;

@@ -72,6 +72,18 @@ namespace VisualStudioStandIn
     /// <summary>The IDE's build machinery.</summary>
     static class Builder
     {
+        private static Mutex _snDbsAgent;
+
+        /// <summary>
+        /// /SnDbsAgent: a running SN-DBS agent holds the global mutex SNDBS2_APP_MUTEX, by which
+        /// add-ins see that distributed builds are available. Mono's named mutexes are seen only
+        /// inside one process, so the IDE stand-in holds it for the agent.
+        /// </summary>
+        public static void HoldSnDbsAgentMutex()
+        {
+            _snDbsAgent = new Mutex(false, "Global\\SNDBS2_APP_MUTEX");
+        }
+
         /// <summary>Files the Build.Compile command compiles (the selected files): project and full path.</summary>
         public static Func<IEnumerable<Tuple<ProjectModel, string>>> SelectedFiles = () => Enumerable.Empty<Tuple<ProjectModel, string>>();
 

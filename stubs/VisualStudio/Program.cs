@@ -9,7 +9,7 @@
 // devenv.exe [x.sln] /AddIn <file.AddIn> [/ConnectMode UISetup|Startup|AfterStartup|CommandLine]
 //            [/Config "Debug|PS3"] [/Command "<name> [args]"]... [/ListCommands]
 //            [/OptionsPage <assembly> <class>] [/ToolsOptions "<Category>\<SubCategory>"]
-//            [/Script "<step>;<step>..."] [/<Option> <value>]...
+//            [/Script "<step>;<step>..."] [/SnDbsAgent] [/<Option> <value>]...
 // Actions (/Command, /ListCommands, /OptionsPage, /ToolsOptions) run in the order given.
 using System;
 using System.Collections.Generic;
@@ -57,6 +57,7 @@ namespace VisualStudioStandIn
                     case "script": script = next(); break;
                     case "command": { string c = next(); actions.Add(() => RunCommandLine(c)); break; }
                     case "listcommands": actions.Add(ListCommands); break;
+                    case "sndbsagent": Builder.HoldSnDbsAgentMutex(); break;
                     case "optionspage": { string asm = next(), cls = next(); actions.Add(() => OptionsPages.Open(asm, cls)); break; }
                     case "toolsoptions": { string page = next(); actions.Add(() => OptionsPages.OpenNamed(page, AddIns)); break; }
                     default:
