@@ -48,7 +48,7 @@ namespace VisualStudioStandIn
             {
                 string a = args[i];
                 Func<string> next = () => i + 1 < args.Length ? args[++i] : throw new ArgumentException(a + " needs a value");
-                if (!a.StartsWith("/")) { solution = a; continue; }
+                if (!a.StartsWith("/") || a.EndsWith(".sln", StringComparison.OrdinalIgnoreCase)) { solution = a; continue; }
                 switch (a.Substring(1).ToLowerInvariant())
                 {
                     case "addin": addins.Add(next()); break;
