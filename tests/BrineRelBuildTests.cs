@@ -97,8 +97,9 @@ public class BrineRelBuildTests : IClassFixture<BrineRelAddInTests.Display>
         Assert.Contains("[Commands] BrineRel.Connect.RebuildSolutionDistributed \"Rebuild Solution (Distributed)\" bitmap=none style=Text status=Supported|Enabled", run);
         Assert.Contains("[Toolbar] BrineRel position=msoBarTop row=4 visible=True buttons=BrineRel.Connect.AboutDialog, BrineRel.Connect.LaunchTuner, "
                         + "BrineRel.Connect.BuildProjectDistributedTB, BrineRel.Connect.BuildSolutionDistributedTB", run);
-        // Under Mono the session's handle duplication fails: the add-in builds locally.
+        // Under Mono the session's handle duplication fails: the add-in puts the properties back and builds locally.
         Assert.Contains("VSI Error: DuplicateHandle", run);
+        Assert.Contains("[Output Build]   engine: DistributedBuild=false", run);
         Assert.Contains("[IDE] command Build.RebuildSolution\n[IDE] rebuildall Debug|PS3: engine, game", run);
         Assert.Contains("[Output Build] ========== Rebuild All: 2 succeeded, 0 failed, 0 skipped ==========", run);
         Assert.Contains("[IDE] command Build.BuildOnlyProject\n[IDE] build Debug|PS3: game (", run);
