@@ -9,7 +9,7 @@
 // devenv.exe [x.sln] /AddIn <file.AddIn> [/ConnectMode UISetup|Startup|AfterStartup|CommandLine]
 //            [/Config "Debug|PS3"] [/Command "<name> [args]"]... [/ListCommands]
 //            [/OptionsPage <assembly> <class>] [/ToolsOptions "<Category>\<SubCategory>"]
-//            [/Script "<step>;<step>..."] [/Macro <assembly> <Class.Method>] [/<Option> <value>]...
+//            [/Script "<step>;<step>..."] [/Macro <assembly> <Class.Method>] [/SnDbsAgent] [/<Option> <value>]...
 // Actions (/Command, /ListCommands, /OptionsPage, /ToolsOptions, /Macro) run in the order given.
 using System;
 using System.Collections.Generic;
@@ -48,7 +48,7 @@ namespace VisualStudioStandIn
             {
                 string a = args[i];
                 Func<string> next = () => i + 1 < args.Length ? args[++i] : throw new ArgumentException(a + " needs a value");
-                if (!a.StartsWith("/") || a.EndsWith(".sln")) { solution = a; continue; }
+                if (!a.StartsWith("/") || a.EndsWith(".sln", StringComparison.OrdinalIgnoreCase)) { solution = a; continue; }
                 switch (a.Substring(1).ToLowerInvariant())
                 {
                     case "addin": addins.Add(next()); break;
@@ -58,6 +58,7 @@ namespace VisualStudioStandIn
                     case "command": { string c = next(); actions.Add(() => RunCommandLine(c)); break; }
                     case "listcommands": actions.Add(ListCommands); break;
                     case "macro": { string asm = next(), method = next(); actions.Add(() => Macros.Run(asm, method)); break; }
+                    case "sndbsagent": Builder.HoldSnDbsAgentMutex(); break;
                     case "optionspage": { string asm = next(), cls = next(); actions.Add(() => OptionsPages.Open(asm, cls)); break; }
                     case "toolsoptions": { string page = next(); actions.Add(() => OptionsPages.OpenNamed(page, AddIns)); break; }
                     default:
@@ -135,6 +136,7 @@ namespace VisualStudioStandIn
         {
             _ide.TheSolution.Open(path);
             if (config != null) _ide.TheSolution.SetActive(config);
+            Builder.LoadProjects(_ide.TheSolution);
             var s = _ide.TheSolution;
             Console.WriteLine("[IDE] opened solution " + s.FullName + ": " + string.Join(", ", s.ProjectList.Select(p => p.Name + " (" + string.Join(", ", p.ConfigList.Select(c => c.FullName)) + ")"))
                               + "; active configuration " + (s.Active == null ? "none" : s.Active.FullName));
@@ -186,6 +188,7 @@ namespace VisualStudioStandIn
                 Console.WriteLine("[IDE] command " + command.Name + " was taken over by an add-in");
             else if (owner != null)
                 owner.Exec(command.Name, args);
+            else if (Builder.RunCommand(command.Name)) { }
             else
                 Console.WriteLine("[IDE] command " + command.Name + " ran (the stand-in does nothing more for it)");
             Raise("CommandEvents.AfterExecute", () => _ide.EventSet.Commands.RaiseAfter(command.Guid, command.ID, args, null));
