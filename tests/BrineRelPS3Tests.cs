@@ -11,14 +11,14 @@ public partial class BrineRelAddInTests
 {
     private static readonly string Tools = Path.GetFullPath(Path.Combine(ProcessRunner.BinDir, "..", "..", "bin", "tools"));
 
-    private void Project(string name, string platform, string properties)
+    private void Project(string name, string platform, string properties, string targets = "")
     {
         File.WriteAllText(Path.Combine(_dir, name, name + ".vcxproj"),
             "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">\n" +
             "  <ItemGroup><ProjectConfiguration Include=\"Debug|" + platform + "\" /></ItemGroup>\n" +
             "  <PropertyGroup Condition=\"'$(Configuration)|$(Platform)'=='Debug|" + platform + "'\"><ConfigurationType>Application</ConfigurationType>"
             + "<PlatformToolset>SNC</PlatformToolset>" + properties + "</PropertyGroup>\n" +
-            "  <ItemGroup><ClCompile Include=\"main.c\" /><ClCompile Include=\"util.c\" /></ItemGroup>\n</Project>\n");
+            "  <ItemGroup><ClCompile Include=\"main.c\" /><ClCompile Include=\"util.c\" /></ItemGroup>\n" + targets + "</Project>\n");
         File.WriteAllText(Path.Combine(_dir, name, "main.c"), "#include <stdio.h>\nint main(int c, char **v) { for (int i = 1; i < c; i++) printf(\"arg %s\\n\", v[i]); return 0; }\n");
         File.WriteAllText(Path.Combine(_dir, name, "util.c"), "int util(void) { return 1; }\n");
         Directory.CreateDirectory(Path.Combine(_dir, platform, "Debug"));
@@ -108,5 +108,55 @@ public partial class BrineRelAddInTests
         run = Ide("/Command Debug.Start", new Dictionary<string, string> { ["BELRAVEL_PSP2_SDK_DIR"] = Sdk("vita") });
         Assert.DoesNotContain("[ps3 debugger]", run);
         Assert.DoesNotContain("[Dialog]", run);
+    }
+
+    [Fact]
+    public void PreprocessDisassembleAndObjectModuleLoad_CompileTheSelectedFilesFirst_ThenOpenOrLoadWhatTheCompileWrote()
+    {
+        // Build.Compile runs this ClCompile target on the selected files (SelectedFiles).
+        Project("game_ps3", "PS3", "<PlatformToolset>GCC</PlatformToolset>",
+            "  <UsingTask TaskName=\"GCCCL\" AssemblyFile=\"" + Tools + "/../net10.0/BELRAVEL.Build.CPPTasks.ps3.dll\" />\n"
+            + "  <Target Name=\"ClCompile\"><ItemGroup><Sel Include=\"$([MSBuild]::Unescape($(SelectedFiles)))\" ObjectFileName=\"$(Platform)/$(Configuration)/\" /></ItemGroup>"
+            + "<MakeDir Directories=\"$(Platform)/$(Configuration)\" /><GCCCL Sources=\"@(Sel)\" ToolPath=\"" + Tools + "\" PreprocessToFile=\"$(PreprocessToFile)\" /></Target>\n");
+        var ps3 = new Dictionary<string, string> { ["SN_PS3_PATH"] = Sdk("ps3"),
+            ["BELRAVEL_PS3_ROOT"] = Path.GetFullPath(Path.Combine(Tool(Path.Combine("ps3root", "host-win32", "sn", "bin"), "ps3bin.exe"), "..", "..", "..")) };
+        string run = Ide("/Select \"game_ps3/main.c;game_ps3/util.c\" /Command BrineRel.Connect.PreprocessFiles /Command BrineRel.Connect.DisassembleFiles"
+                         + " /Command Build.Compile /Command Debug.Start /Command BrineRel.Connect.DebuggerObjectModuleLoad /Script \"click:No\"", ps3);
+        string obj = Path.Combine(_dir, "game_ps3", "PS3", "Debug");
+        Assert.Contains("[IDE] opened file " + Path.Combine(obj, "main.i"), run);
+        Assert.Contains("[IDE] opened file " + Path.Combine(obj, "util.i"), run);
+        Assert.Contains("int main(int c, char **v)", File.ReadAllText(Path.Combine(obj, "main.i")));
+        Assert.Contains("[Output VSI] Disassembly written to " + Path.Combine(obj, "util_disassembly.txt") + "\n[IDE] opened file " + Path.Combine(obj, "util_disassembly.txt"), run);
+        Assert.Contains("<util>:", File.ReadAllText(Path.Combine(obj, "util_disassembly.txt")));
+        Assert.Contains("[ps3 debugger] ObjectModuleLoad(" + Path.Combine(obj, "main.o") + ";" + Path.Combine(obj, "util.o") + ")", run);
+        // Only the first compile preprocesses.
+        var compiles = run.Split('\n').Where(l => l.StartsWith("[IDE] dotnet msbuild")).ToList();
+        Assert.Equal(4, compiles.Count);
+        Assert.Contains("-p:PreprocessToFile=true", compiles[0]);
+        Assert.All(compiles.Skip(1), c => Assert.Contains("-p:PreprocessToFile=false", c));
+    }
+
+    [Fact]
+    public void DebugLaunch_SearchesThePrxAndSpuOutputFoldersOfTheProjectsItDependsOn()
+    {
+        string[] names = { "game_ps3", "prx", "spu", "lib" };
+        string sln = "Microsoft Visual Studio Solution File, Format Version 11.00\n";
+        for (int i = 0; i < names.Length; i++)
+            sln += "Project(\"{8BC9CEB8-8B4A-11D0-8D11-00A0C91BC942}\") = \"" + names[i] + "\", \"" + names[i] + "\\" + names[i] + ".vcxproj\", \"{0000000" + i + "-0000-0000-0000-000000000000}\"\n"
+                   + (i == 0 ? "\tProjectSection(ProjectDependencies) = postProject\n" + string.Concat(Enumerable.Range(1, 3).Select(d => "\t\t{0000000" + d + "-0000-0000-0000-000000000000} = {0000000" + d + "-0000-0000-0000-000000000000}\n")) + "\tEndProjectSection\n" : "")
+                   + "EndProject\n";
+        sln += "Global\n\tGlobalSection(SolutionConfigurationPlatforms) = preSolution\n\t\tDebug|PS3 = Debug|PS3\n\tEndGlobalSection\n\tGlobalSection(ProjectConfigurationPlatforms) = postSolution\n"
+               + string.Concat(Enumerable.Range(0, 4).Select(i => "\t\t{0000000" + i + "-0000-0000-0000-000000000000}.Debug|PS3.ActiveCfg = Debug|PS3\n\t\t{0000000" + i + "-0000-0000-0000-000000000000}.Debug|PS3.Build.0 = Debug|PS3\n"))
+               + "\tEndGlobalSection\nEndGlobal\n";
+        File.WriteAllText(Path.Combine(_dir, "demo.sln"), sln);
+        Project("game_ps3", "PS3", "<LocalDebuggerResetType>Exit</LocalDebuggerResetType>");
+        foreach (var p in new[] { "prx|SNC|DynamicLibrary", "spu|SPU|Application", "lib|SNC|StaticLibrary" })
+        {
+            string[] f = p.Split('|');
+            Directory.CreateDirectory(Path.Combine(_dir, f[0]));
+            Project(f[0], "PS3", "<PlatformToolset>" + f[1] + "</PlatformToolset><ConfigurationType>" + f[2] + "</ConfigurationType><OutDir>$(SolutionDir)out_" + f[0] + "\\</OutDir>");
+        }
+        string run = Ide("/Command Debug.Start /Script \"click:bnNo;click:No\"", new Dictionary<string, string> { ["SN_PS3_PATH"] = Sdk("ps3") });
+        Assert.Contains(", reset=0x4000000000000000, project=, prx=" + Path.Combine(_dir, "out_prx") + "/, spu=" + Path.Combine(_dir, "out_spu") + "/)", run);
     }
 }

@@ -22,6 +22,11 @@ namespace VisualStudioStandIn
         public DocumentModel Active { get; set; }
         public List<VCFileModel> Selected { get; } = new List<VCFileModel>();
 
+        public EditorModel()
+        {
+            Builder.SelectedFiles = () => Selected.Select(f => Tuple.Create(f.Project, f.FullPath));   // what Build.Compile compiles
+        }
+
         /// <summary>Opens a file in an editor (or activates it when open), caret at the given line and column.</summary>
         public DocumentModel Open(string file, int line = 1, int column = 1)
         {
