@@ -77,14 +77,17 @@ public partial class BrineRelAddInTests : IClassFixture<BrineRelAddInTests.Displ
         return File.ReadAllText(Path.Combine(_dir, "home", ".mono", "registry", "CurrentUser", "software", "belravel", "brinerel 2010", "values.xml"));
     }
 
-    private string Ide(string arguments, Dictionary<string, string> sdks)
+    private string Ide(string arguments, Dictionary<string, string> sdks) => RunIde(_dir, _display, "demo.sln " + arguments, sdks);
+
+    // Runs the IDE stand-in in dir with the add-in and the arguments, the platforms' SDK variables set to sdks only.
+    internal static string RunIde(string dir, string display, string arguments, IDictionary<string, string> sdks, int timeout = 120000)
     {
-        var info = new ProcessStartInfo("mono", "\"" + Path.Combine(ProcessRunner.BinDir, "devenv.exe") + "\" demo.sln /AddIn \""
+        var info = new ProcessStartInfo("mono", "\"" + Path.Combine(ProcessRunner.BinDir, "devenv.exe") + "\" /AddIn \""
                                         + Path.Combine(ProcessRunner.BinDir, "BrineRel.AddIn") + "\" " + arguments)
-        { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = _dir };
-        info.EnvironmentVariables["DISPLAY"] = _display;
-        info.EnvironmentVariables["HOME"] = Path.Combine(_dir, "home");
-        info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(_dir, "registry");
+        { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = dir };
+        info.EnvironmentVariables["DISPLAY"] = display;
+        info.EnvironmentVariables["HOME"] = Path.Combine(dir, "home");
+        info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "registry");
         info.EnvironmentVariables["MONO_IOMAP"] = "all";
         foreach (string v in new[] { "SN_PS3_PATH", "BELRAVEL_PS3_ROOT", "BELRAVEL_PSP2_SDK_DIR", "BELRAVEL_ROOT_DIR", "SN_COMMON_PATH" })
             info.EnvironmentVariables.Remove(v);
@@ -93,7 +96,7 @@ public partial class BrineRelAddInTests : IClassFixture<BrineRelAddInTests.Displ
         {
             var err = p.StandardError.ReadToEndAsync();
             var output = p.StandardOutput.ReadToEndAsync();
-            if (!p.WaitForExit(120000)) { p.Kill(); throw new TimeoutException(output.Result); }
+            if (!p.WaitForExit(timeout)) { p.Kill(); throw new TimeoutException(output.Result); }
             Assert.True(p.ExitCode == 0, output.Result + err.Result);
             return output.Result;
         }

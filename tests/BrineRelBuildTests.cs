@@ -52,31 +52,15 @@ public class BrineRelBuildTests : IClassFixture<BrineRelAddInTests.Display>
 
     private string Ide(string arguments, bool snDbsInstalled = false)
     {
-        var info = new ProcessStartInfo("mono", "\"" + Path.Combine(ProcessRunner.BinDir, "devenv.exe") + "\" demo.sln /AddIn \""
-                                        + Path.Combine(ProcessRunner.BinDir, "BrineRel.AddIn") + "\" " + arguments)
-        { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = _dir };
-        info.EnvironmentVariables["DISPLAY"] = _display;
-        info.EnvironmentVariables["HOME"] = Path.Combine(_dir, "home");
-        info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(_dir, "registry");
-        info.EnvironmentVariables["MONO_IOMAP"] = "all";
-        foreach (string v in new[] { "BELRAVEL_PS3_ROOT", "BELRAVEL_PSP2_SDK_DIR", "BELRAVEL_ROOT_DIR", "SN_COMMON_PATH" })
-            info.EnvironmentVariables.Remove(v);
-        info.EnvironmentVariables["SN_PS3_PATH"] = Directory.CreateDirectory(Path.Combine(_dir, "sdk", "ps3")).FullName;
+        var sdks = new Dictionary<string, string> { ["SN_PS3_PATH"] = Directory.CreateDirectory(Path.Combine(_dir, "sdk", "ps3")).FullName };
         if (snDbsInstalled)
         {
             string root = Path.Combine(_dir, "sdk", "root");
             string bin = Directory.CreateDirectory(Path.Combine(root, "Common", "SN-DBS", "bin")).FullName;
             File.Copy(Path.Combine(ProcessRunner.BinDir, "..", "..", "bin", "tools", "dbsbuild.exe"), Path.Combine(bin, "dbsbuild.exe"), true);
-            info.EnvironmentVariables["BELRAVEL_ROOT_DIR"] = root;
+            sdks["BELRAVEL_ROOT_DIR"] = root;
         }
-        using (var p = Process.Start(info))
-        {
-            var err = p.StandardError.ReadToEndAsync();
-            var output = p.StandardOutput.ReadToEndAsync();
-            if (!p.WaitForExit(180000)) { p.Kill(); throw new TimeoutException(output.Result); }
-            Assert.True(p.ExitCode == 0, output.Result + err.Result);
-            return output.Result;
-        }
+        return BrineRelAddInTests.RunIde(_dir, _display, "demo.sln " + arguments, sdks, 180000);
     }
 
     private static int Count(string text, string part)

@@ -77,27 +77,8 @@ public class BrineRelDebugTests : IClassFixture<BrineRelAddInTests.Display>
         File.WriteAllText(Path.Combine(dir, "values.xml"), "<values>" + values + "</values>");
     }
 
-    private string Ide(string arguments)
-    {
-        var info = new ProcessStartInfo("mono", "\"" + Path.Combine(ProcessRunner.BinDir, "devenv.exe") + "\" /AddIn \""
-                                        + Path.Combine(ProcessRunner.BinDir, "BrineRel.AddIn") + "\" " + arguments)
-        { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = _dir };
-        info.EnvironmentVariables["DISPLAY"] = _display;
-        info.EnvironmentVariables["HOME"] = Path.Combine(_dir, "home");
-        info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(_dir, "registry");
-        info.EnvironmentVariables["MONO_IOMAP"] = "all";
-        foreach (string v in new[] { "SN_PS3_PATH", "BELRAVEL_PS3_ROOT", "BELRAVEL_ROOT_DIR", "SN_COMMON_PATH" })
-            info.EnvironmentVariables.Remove(v);
-        info.EnvironmentVariables["BELRAVEL_PSP2_SDK_DIR"] = _dir;
-        using (var p = Process.Start(info))
-        {
-            var err = p.StandardError.ReadToEndAsync();
-            var output = p.StandardOutput.ReadToEndAsync();
-            if (!p.WaitForExit(120000)) { p.Kill(); throw new TimeoutException(output.Result); }
-            Assert.True(p.ExitCode == 0, output.Result + err.Result);
-            return output.Result;
-        }
-    }
+    private string Ide(string arguments) =>
+        BrineRelAddInTests.RunIde(_dir, _display, arguments, new Dictionary<string, string> { ["BELRAVEL_PSP2_SDK_DIR"] = _dir });
 
     private string Game(string file) { return Path.Combine(_dir, "game", file); }
 
