@@ -52,7 +52,7 @@ public class CmdParallelTests
     [Fact]
     public void QuotedProgramNameIsSplitFromItsArguments()
     {
-        Assert.Equal(4, Run("\"/bin/sh\" -c \"exit 4\" -\n", "1", out _, out _));
+        Assert.Equal(4, Run("\"/bin/sh\" -c \"exit 4\"\n", "1", out _, out _));
     }
 
     [Fact]

@@ -101,10 +101,14 @@ public class VS10ConvertTests
         var gameUser = XDocument.Load(Path.Combine(dir, "game", "game.vcxproj.user"));
         Assert.Equal("Hard", UserValue(gameUser, "SNC Debug|PS3", "LocalDebuggerResetType"));
         Assert.Equal("$(TargetPath)", UserValue(gameUser, "SNC Debug|PS3", "LocalDebuggerCommand"));
+        Assert.Equal("-r", UserValue(gameUser, "SNC Debug|PS3", "LocalDebuggerCommandLine"));
 
         var vita = XDocument.Load(Path.Combine(dir, "vita", "vita.vcxproj"));
         Assert.Equal("false", Get(vita, "Debug|PSVita", "ClCompile/RuntimeTypeInfo"));
         Assert.DoesNotContain("UpgradeFrom", File.ReadAllText(Path.Combine(dir, "vita", "vita.vcxproj")));
+        // The file's AdditionalIncludeDirectories follows its used-up AdditionalOptions.
+        Assert.Equal("sub;.;%(AdditionalIncludeDirectories)", vita.Descendants().Single(e => (string)e.Attribute("Include") == "vita.cpp")
+            .Elements().Single(e => e.Name.LocalName == "AdditionalIncludeDirectories").Value);
         Assert.Equal("true", UserValue(XDocument.Load(Path.Combine(dir, "vita", "vita.vcxproj.user")), "Debug|PSVita", "LocalDebuggerReboot"));
     }
 

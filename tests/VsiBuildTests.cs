@@ -197,16 +197,20 @@ public class VsiBuildTests
     {
         string dir = NewSolution();
         string xge = Directory.CreateDirectory(Path.Combine(dir, "xge")).FullName;
+        SetValues(dir, @"LocalMachine\SOFTWARE\Xoreax\IncrediBuild\Builder", ("Folder", xge));
+        // No xgConsole.exe in the folder: the master never starts.
+        Assert.Equal(0, Run(dir, "demo.sln /build \"Debug|Win32\" /incredi", out string output));
+        Assert.Contains("Failed to start distributed bild system. Performing local build.", output);
+        Assert.True(Built(dir, "a_Debug_Win32"), output);
         File.WriteAllText(Path.Combine(xge, "xgConsole.exe"), "#!/bin/sh\necho \"xgConsole: $@\"\n");
         Process.Start("chmod", "+x \"" + Path.Combine(xge, "xgConsole.exe") + "\"").WaitForExit();
-        SetValues(dir, @"LocalMachine\SOFTWARE\Xoreax\IncrediBuild\Builder", ("Folder", xge));
         // The ")" of "(x86)" stands before the macro: only the macro's own ")" may close it.
         string profile = Path.Combine(dir, "prof (x86)", "profile.xml");
         Directory.CreateDirectory(Path.GetDirectoryName(profile));
         File.WriteAllText(profile, "<profile/>");
         SetValues(dir, @"CurrentUser\SOFTWARE\BELRAVEL\BrineRel 2010", ("XgeProfilePath", Path.Combine(dir, "prof (x86)", "$(PROFNAME).xml")));
 
-        int rc = Run(dir, "demo.sln /build \"Release|Win32\" /incredi", out string output, ("PROFNAME", "profile"));
+        int rc = Run(dir, "demo.sln /build \"Release|Win32\" /incredi", out output, ("PROFNAME", "profile"));
 
         Assert.Equal(0, rc);
         Assert.Contains("/profile=" + profile + " ", output);

@@ -221,9 +221,8 @@ namespace cmdparallel
       string args = "";
       if (exename.StartsWith("\""))
       {
-        // A line that both starts and ends with a quote is kept whole as the file name. For the
+        // The file name ends at its closing quote. For the
         // line "\"a b.exe\" -q", the file name is "\"a b.exe\"" and the arguments are "-q".
-        if (!exename.EndsWith("\""))
         {
           int index = exename.IndexOf('"', 1);
           if (index != -1)

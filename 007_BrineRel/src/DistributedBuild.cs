@@ -286,7 +286,7 @@ static class DistributedBuild
       }
       else if (_master != null)
       {
-        if (!_master.HasExited) _master.Kill();
+        try { if (!_master.HasExited) _master.Kill(); } catch (InvalidOperationException) { /* never started */ }
         _master = null;
       }
       return true;
@@ -427,7 +427,7 @@ static class DistributedBuild
       }
       else if (_master != null)
       {
-        if (!_master.HasExited) _master.Kill();
+        try { if (!_master.HasExited) _master.Kill(); } catch (InvalidOperationException) { /* never started */ }
         _master = null;
       }
       return true;

@@ -291,7 +291,7 @@ namespace BrineRel
                 }
                 else if (_master != null)
                 {
-                    if (!_master.HasExited) _master.Kill();
+                    try { if (!_master.HasExited) _master.Kill(); } catch (InvalidOperationException) { /* never started */ }
                     _master = null;
                 }
                 return true;
@@ -451,7 +451,7 @@ namespace BrineRel
                 }
                 else if (_master != null)
                 {
-                    if (!_master.HasExited) _master.Kill();
+                    try { if (!_master.HasExited) _master.Kill(); } catch (InvalidOperationException) { /* never started */ }
                     
 
                 _master = null;

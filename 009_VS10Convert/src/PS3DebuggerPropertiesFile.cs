@@ -55,6 +55,9 @@ namespace VS10Convert
                 if (!string.IsNullOrEmpty(CommandArguments))
                     AddSinglePropertyInstance("LocalDebuggerCommandArguments", CommandArguments);
                 
+                if (!string.IsNullOrEmpty(DebugCommandLine))
+                    AddSinglePropertyInstance("LocalDebuggerCommandLine", DebugCommandLine);
+
                 if (!string.IsNullOrEmpty(RunCommandLine))
                     AddSinglePropertyInstance("LocalRunCommandLine", RunCommandLine);
                 

@@ -369,7 +369,8 @@ namespace VS10Convert
 				System.Xml.XmlNodeList children = outerNode.ChildNodes;
 				if (0 != children.Count)
 				{
-					foreach (System.Xml.XmlNode node in children)
+					// A copy: the fix-ups remove metadata from the item while it is walked.
+					foreach (System.Xml.XmlNode node in children.Cast<System.Xml.XmlNode>().ToList())
 					{
 						XmlAttributeCollection atts = node.Attributes;
 						if (atts != null)
