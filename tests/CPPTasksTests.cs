@@ -67,14 +67,14 @@ public class CPPTasksTests
     {
         string body = Tracked("GCCCL")
             + Item("Spu", "src/add.c", "obj/spu.o") + "<SPUCL Sources=\"@(Spu)\" ToolPath=\"$(Tools)\" AdditionalIncludeDirectories=\"inc\" />"
-            + Item("Snc", "src/main.c", "obj/snc.o") + "<SNCCL Sources=\"@(Snc)\" ToolPath=\"$(Tools)\" AdditionalIncludeDirectories=\"inc\" />";
+            + Item("Snc", "src/main.c", "obj/snc.o") + "<SNCCL Sources=\"@(Snc)\" ToolPath=\"$(Tools)\" SystemIncludeDirectories=\"inc\" ForcedIncludeFiles=\"inc/shared.h\" />";
         string dir = Project(body, new[] { "GCCCL", "SPUCL", "SNCCL" }, new string[0]);
         string vita = Project("<SNCCL Sources=\"@(ClCompile)\" ToolPath=\"$(Tools)\" AdditionalIncludeDirectories=\"inc\" />", new string[0], new[] { "SNCCL" });
 
         Assert.True(MSBuild(dir, out string log) == 0, log);
         Assert.Equal(new[] { "main", "add" }, Compiled(log, "ppu-lv2-gcc.exe"));
         Assert.Contains("spu-lv2-gcc.exe -o obj/spu.o -c", log);
-        Assert.Contains("ps3ppusnc.exe -o obj/snc.o -c -Xmserrors -Xdepmode=1 -MD", log);
+        Assert.Contains("ps3ppusnc.exe -o obj/snc.o -c -Xmserrors -Xdepmode=1 -MD -I. -Jinc -include inc/shared.h", log);
         Assert.All(new[] { "main.o", "add.o", "spu.o", "snc.o" }, o => Assert.True(File.Exists(Path.Combine(dir, "obj", o)), o));
         Assert.True(MSBuild(vita, out log) == 0, log);
         Assert.Equal(new[] { "main", "add" }, Compiled(log, "psp2snc.exe"));
@@ -111,7 +111,7 @@ public class CPPTasksTests
         string ps3 = "<GCCCL Sources=\"@(ClCompile)\" ToolPath=\"$(Tools)\" AdditionalIncludeDirectories=\"inc\" />"
             + "<GCCLink Sources=\"obj/main.o;obj/add.o\" OutputFile=\"obj/gcc.elf\" ToolPath=\"$(Tools)\" GenerateSnMapFile=\"NormalMapFile\" MapFileName=\"obj/gcc.map\" />"
             + "<SNCLink Sources=\"obj/main.o;obj/add.o\" OutputFile=\"obj/snc.self\" OutputFormat=\"FSELFFile\" ToolPath=\"$(Tools)\" />"
-            + "<SPULink Sources=\"obj/add.o\" OutputFile=\"obj/my spu.elf\" ToolPath=\"$(Tools)\" />"
+            + "<SPULink Sources=\"obj/add.o\" OutputFile=\"obj/my spu.elf\" ToolPath=\"$(Tools)\" EntrySymbol=\"add\" />"
             + "<SPUElfConvert InputFile=\"obj/my spu.elf\" OutputFile=\"obj/spu_embed.o\" ToolPath=\"$(Tools)\" />";
         string dir = Project(ps3, new[] { "GCCCL", "GCCLink", "SNCLink", "SPULink", "SPUElfConvert" }, new string[0]);
         string vita = Project("<SNCCL Sources=\"@(ClCompile)\" ToolPath=\"$(Tools)\" AdditionalIncludeDirectories=\"inc\" />"
@@ -214,6 +214,7 @@ public class CPPTasksTests
         Assert.Contains("psp2snc.exe -o obj/r2.o -c -Xmserrors -Xdepmode=1 -MD -Iinc -Xc-=rtti ", log);
         Assert.DoesNotContain("-Xc+=rtti", log);
         Assert.Contains("error MSB8006: \"Fastest\" is not a valid value for the OptimizationLevel parameter.", log);
+        Assert.Single(Regex.Matches(log, @"ppu-lv2-gcc\.exe -").Cast<Match>());
         Assert.True(File.Exists(Path.Combine(dir, "obj", "r2.o")), log);
     }
 }

@@ -72,6 +72,12 @@ namespace Microsoft.Build.CPPTasks
             return string.Empty;
         }
 
+        /// <summary>A task whose switch checks logged an error runs no tool.</summary>
+        protected override bool ValidateParameters()
+        {
+            return !Log.HasLoggedErrors && base.ValidateParameters();
+        }
+
         protected virtual void PostProcessSwitchList()
         {
         }

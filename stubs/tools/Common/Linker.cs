@@ -7,11 +7,11 @@ using System.Linq;
 
 static class Linker
 {
-    /// <summary>args: -o out, -L dir, -lname, -Map[=]file, --start-group/--end-group and input
+    /// <summary>args: -o out, -e symbol, -L dir, -lname, -Map[=]file, --start-group/--end-group and input
     /// files; other switches of the console linkers are accepted and have no effect here.</summary>
     public static int Link(List<string> args)
     {
-        string output = null, map = null;
+        string output = null, map = null, entry = null;
         var dirs = new List<string>();
         var inputs = new List<string>();
         for (int i = 0; i < args.Count; i++)
@@ -19,6 +19,8 @@ static class Linker
             string a = args[i];
             if (a == "-o" && i + 1 < args.Count)
                 output = args[++i];
+            else if (a == "-e" && i + 1 < args.Count)
+                entry = args[++i];
             else if (a == "-L" && i + 1 < args.Count)
                 dirs.Add(args[++i]);
             else if (a.StartsWith("-L"))
@@ -49,6 +51,8 @@ static class Linker
         var ld = new List<string> { "-r", "-o", output };
         if (map != null)
             ld.Add("-Map=" + map);
+        if (entry != null)
+            ld.AddRange(new[] { "-e", entry });
         ld.AddRange(inputs);
         int rc = Tool.Run("ld", ld, line => Console.WriteLine(!line.StartsWith("ld: ") ? line
             : Tool.Name + (line.StartsWith("ld: warning") ? ": " : ": error: ") + line.Substring(4)));

@@ -34,9 +34,9 @@ static class Program
         Tool.RequireInput(input);
         var errors = new List<string>();
         int rc = Tool.Run("objdump", source ? new[] { "-d", "-S", input } : new[] { "-d", input },
-                          line => { if (line.StartsWith("objdump:")) errors.Add(line); else Console.WriteLine(line); });
+                          line => { if (line.Split(' ')[0].EndsWith("objdump:")) errors.Add(line); else Console.WriteLine(line); });
         foreach (string e in errors)
-            Console.WriteLine(Tool.Name + ": error: " + e.Substring(9).Trim());
+            Console.WriteLine(Tool.Name + ": error: " + e.Substring(e.IndexOf(' ') + 1).Trim());
         return rc;
     }
 }

@@ -1,9 +1,9 @@
 // Stand-in for the console's SNC compilers, ps3ppusnc and psp2snc (one program, two names).
 // Compiling (-c, or -E to preprocess) hands the work to this machine's gcc with the switches both
-// share (-I -D -U -O -g; -Tc/-Tp pick C or C++); the SNC-only -X switches are accepted and left
-// out. With -MD the dependency file beside the object holds one "object: file" line per file read
-// (the source first), CRLF ended. Diagnostics come as "file(line,column): error: text" with
-// -Xmserrors, else as "file", line N: error: text.
+// share (-I -D -U -O -g -include; -J<dir> is a system include directory; -Tc/-Tp pick C or C++);
+// the SNC-only -X switches are accepted and left out. With -MD the dependency file beside the
+// object holds one "object: file" line per file read (the source first), CRLF ended. Diagnostics
+// come as "file(line,column): error: text" with -Xmserrors, else as "file", line N: error: text.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,7 +30,7 @@ static class Program
             string a = args[i];
             if (a == "-c" || a == "-E" || a == "-g" || a.StartsWith("-O"))
                 host.Add(a);
-            else if ((a == "-o" || a == "-I" || a == "-D" || a == "-U") && i + 1 < args.Count)
+            else if ((a == "-o" || a == "-I" || a == "-D" || a == "-U" || a == "-include") && i + 1 < args.Count)
             {
                 if (a == "-o")
                     output = args[++i];
@@ -39,6 +39,8 @@ static class Program
             }
             else if (a.StartsWith("-I") || a.StartsWith("-D") || a.StartsWith("-U"))
                 host.Add(a);
+            else if (a.StartsWith("-J"))
+                host.AddRange(new[] { "-isystem", a.Substring(2) });
             else if (a == "-Tc" || a == "-Tp")
                 language = a == "-Tc" ? "c" : "c++";
             else if (a == "-MD")
