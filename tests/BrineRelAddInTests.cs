@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.InteropServices;
+using System.Threading;
 using Xunit;
 
 // The add-in as the IDE stand-in (devenv.exe) loads it from BrineRel.AddIn, under a private Xvfb
@@ -21,7 +23,17 @@ public partial class BrineRelAddInTests : IClassFixture<BrineRelAddInTests.Displ
             _xvfb.ErrorDataReceived += delegate { };
             _xvfb.BeginErrorReadLine();
             Name = ":" + _xvfb.StandardOutput.ReadLine().Trim();
+            // Handed out only once an X client can connect to it (at most 20 s).
+            for (int i = 0; i < 200; i++)
+            {
+                IntPtr display = XOpenDisplay(Name);
+                if (display != IntPtr.Zero) { XCloseDisplay(display); break; }
+                Thread.Sleep(100);
+            }
         }
+
+        [DllImport("libX11")] private static extern IntPtr XOpenDisplay(string name);
+        [DllImport("libX11")] private static extern int XCloseDisplay(IntPtr display);
 
         public void Dispose()
         {

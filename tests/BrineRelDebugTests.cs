@@ -83,7 +83,7 @@ public class BrineRelDebugTests : IClassFixture<BrineRelAddInTests.Display>
     private string Game(string file) { return Path.Combine(_dir, "game", file); }
 
     [Fact]
-    public void DebugStart_LaunchesTheStartupProjectThroughTheIdeDebuggerWithThePackagesEngineAndPortSupplier()
+    public void DebugStart_LaunchesTheStartupProject_AndStartNewInstanceTheSelectedOne_ThroughTheIdeDebuggerWithThePackagesEngineAndPortSupplier()
     {
         // The executable is there but the project was never built: the user answers No to building first.
         string run = Ide("demo.sln /Command Debug.Start /Script \"click:bnNo\"");
@@ -91,6 +91,18 @@ public class BrineRelDebugTests : IClassFixture<BrineRelAddInTests.Display>
                         + " engine={9738aa84-b5c5-458b-a897-8b52f465ef42} (not registered) portsupplier={91ab0e33-9b2d-4148-ba61-8dd8cffc5943} (PSVita Targets)"
                         + " port=devkit1 env=", run);
         Assert.Contains("[IDE] command Debug.Start was taken over by an add-in", run);
+
+        // Start new instance on a project that is not the startup project launches that project.
+        string menu = Path.Combine(_dir, "menu", "menu.vcxproj");
+        Project(menu, "Application", "<LocalDebuggerCommandArguments>-menu</LocalDebuggerCommandArguments><LocalDebuggerTarget>devkit2</LocalDebuggerTarget>");
+        File.WriteAllText(menu, File.ReadAllText(menu).Replace("</Project>", "<ItemGroup><ClCompile Include=\"menu.c\" /></ItemGroup></Project>"));
+        File.WriteAllText(Path.Combine(_dir, "menu", "menu.c"), "");
+        File.WriteAllText(Path.Combine(_dir, "demo.sln"), File.ReadAllText(Path.Combine(_dir, "demo.sln"))
+            .Replace("Global\n", "Project(\"{8BC9CEB8-8B4A-11D0-8D11-00A0C91BC942}\") = \"menu\", \"menu\\menu.vcxproj\", \"{33333333-3333-3333-3333-333333333333}\"\nEndProject\nGlobal\n")
+            .Replace("\tEndGlobalSection\nEndGlobal", "\t\t{33333333-3333-3333-3333-333333333333}.Debug|PSVita.ActiveCfg = Debug|PSVita\n\tEndGlobalSection\nEndGlobal"));
+        run = Ide("demo.sln /Select menu/menu.c /Command ClassViewContextMenus.ClassViewProject.Debug.Startnewinstance /Script \"click:bnNo\"");
+        Assert.Contains("[Debugger] launch DLO_CreateProcess: exe=" + Path.Combine(_dir, "menu", "game.self") + " args=-menu dir=" + Path.Combine(_dir, "menu"), run);
+        Assert.Contains("port=devkit2 env=", run);
     }
 
     [Fact]
@@ -123,7 +135,7 @@ public class BrineRelDebugTests : IClassFixture<BrineRelAddInTests.Display>
     [Fact]
     public void GlueInterfaces_GiveTheModeWithItsRefusals_TheLastSession_TheStartupProject_AndAttachThroughTheAddIn()
     {
-        string run = Ide("demo.sln /TargetProcesses \"devkit1 0x1234 game.self\" /Command Debug.StepInto /Script \"click:bnNo\" /Macro \""
+        string run = Ide("demo.sln /TargetProcesses \"devkit1 0x1234 game.self\" /Command Debug.StepOver /Script \"click:bnNo\" /Macro \""
                          + typeof(GlueExample).Assembly.Location + "\" GlueExample.Run");
         Assert.Contains("[Glue] event: mode prodgModeDebug\n[Glue] event: mode prodgModeDesign\n"
                         + "[Glue] mode prodgModeDesign; to debug True; to perf False; now prodgModeDebug; to design True\n", run);

@@ -78,7 +78,9 @@ public partial class BrineRelAddInTests
     [Fact]
     public void StartWithoutDebugging_RunsTheProgramWithPs3runOrPsp2run_AndShowsItsOutputInTheTtyPane()
     {
-        Project("game_ps3", "PS3", "<LocalRunCommandLine>-x</LocalRunCommandLine><LocalDebuggerCommandArguments>one two</LocalDebuggerCommandArguments>");
+        // 600 lines of output while /WaitFor pumps the IDE's window.
+        string many = string.Join(" ", Enumerable.Range(1, 600));
+        Project("game_ps3", "PS3", "<LocalRunCommandLine>-x</LocalRunCommandLine><LocalDebuggerCommandArguments>" + many + " one two</LocalDebuggerCommandArguments>");
         Project("game_vita", "PSVita", "<LocalDebuggerCommandArguments>three</LocalDebuggerCommandArguments><LocalDebuggerTarget>kit 1</LocalDebuggerTarget>");
         Registry("CurrentUser", @"Software\BELRAVEL\BrineRel 2010", "TtyToOutputWindow", "string", "True");
         string root = Tool(Path.Combine("root", "PSP2", "Tools", "Target Manager Server", "bin"), "psp2run.exe");
@@ -86,7 +88,7 @@ public partial class BrineRelAddInTests
             ["BELRAVEL_PSP2_SDK_DIR"] = Sdk("vita"), ["BELRAVEL_ROOT_DIR"] = Sdk("root") };
         string run = Ide("/Command Debug.StartWithoutDebugging /WaitFor \"ps3run: program exited\" /StartupProject game_vita"
                          + " /Command Debug.StartWithoutDebugging /WaitFor \"psp2run: program exited\"", both);
-        Assert.Contains("[Output Debug] ps3run.exe -x -w -p \"" + Path.Combine(_dir, "PS3", "Debug", "game_ps3.elf") + "\" one two", run);
+        Assert.Contains("[Output Debug] ps3run.exe -x -w -p \"" + Path.Combine(_dir, "PS3", "Debug", "game_ps3.elf") + "\" " + many + " one two", run);
         Assert.Contains("[Output PS3 TTY] arg one\n[Output PS3 TTY] arg two\n[Output PS3 TTY] ps3run: program exited with code 0", run);
         Assert.Contains("[Output Debug] psp2run.exe /t:\"kit 1\" /console /elf " + Path.Combine(_dir, "PSVita", "Debug", "game_vita.elf") + " three", run);
         Assert.Contains("[Output PSVita TTY] psp2run: loading " + Path.Combine(_dir, "PSVita", "Debug", "game_vita.elf") + " on target kit 1", run);

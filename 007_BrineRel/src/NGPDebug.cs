@@ -401,7 +401,7 @@ namespace BrineRel
                         // The include list is passed as read, or replaced by the core dump config
                         // path for core dump sessions, and the Edit and Continue list is passed as
                         // it was read.
-                        Debugger.Debug(elfpath, execute, projdir, ddebugswitches, ddebugargs, ngpincludes, iscoredump, ngpEditAndContinueString, remouseconnectionmode, remouseconnectionsendall);
+                        Debugger.Debug(config, type, cursor, elfpath, execute, projdir, ddebugswitches, ddebugargs, ngpincludes, iscoredump, ngpEditAndContinueString, remouseconnectionmode, remouseconnectionsendall);
 
                         return true;
                     }

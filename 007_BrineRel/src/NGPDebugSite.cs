@@ -59,16 +59,16 @@ namespace BrineRel
                     DTEHelper.DTE.ItemOperations.OpenFile(path, EnvDTE.Constants.vsViewKindTextView);
             }
 
-            // Launches the startup project's active configuration, which is the one the caller read
-            // its settings from; a core dump configuration opens the dump session instead.
-            public void Debug(string elfpath, bool execute, string projdir, string switches, string args, string includes,
+            // Launches the configuration the caller read its settings from, as the debug type and
+            // cursor it was started with; a core dump configuration opens the dump session instead.
+            public void Debug(EnvDTE.Configuration config, DebugType type, FileCursorPosition cursor,
+                              string elfpath, bool execute, string projdir, string switches, string args, string includes,
                               bool iscoredump, string editAndContinue, bool remouseMode, bool remouseSendAll)
             {
-                EnvDTE.Configuration config = DTEHelper.GetProjectActiveConfiguration(DTEHelper.StartupProject);
                 if (iscoredump)
                     _site.CoreDumpLaunch(config, false);
                 else
-                    _site.DebugLaunch(config, false, (int)(execute ? DebugType.START : DebugType.STEPINTO), "", -1, -1);
+                    _site.DebugLaunch(config, false, (int)type, cursor.File, cursor.Line, cursor.Offset);
             }
         }
     }

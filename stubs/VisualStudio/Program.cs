@@ -84,7 +84,10 @@ namespace VisualStudioStandIn
                 try
                 {
                     _ide = new Ide(string.Join(" ", args), options, MainWindow.Handle) { CommandRunner = RunCommand };
-                    _ide.Output.Written += (pane, text) => outputBox.AppendText(text.Replace("\n", Environment.NewLine));
+                    // Panes are also written from the threads that read a running program's output:
+                    // the box is updated on the window's own thread.
+                    Action<string> append = text => outputBox.AppendText(text.Replace("\n", Environment.NewLine));
+                    _ide.Output.Written += (pane, text) => { if (!outputBox.IsDisposed) outputBox.BeginInvoke(append, text); };
                     if (script != null) UiScript.Start(script);
                     Session(solution, config, addins, connectMode, actions);
                 }
