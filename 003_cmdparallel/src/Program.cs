@@ -221,20 +221,18 @@ namespace cmdparallel
       string args = "";
       if (exename.StartsWith("\""))
       {
-        // The file name ends at its closing quote. For the
-        // line "\"a b.exe\" -q", the file name is "\"a b.exe\"" and the arguments are "-q".
+        // The file name ends at its closing quote. For the line "\"a b.exe\" -q", the file name
+        // is "\"a b.exe\"" and the arguments are "-q".
+        int index = exename.IndexOf('"', 1);
+        if (index != -1)
         {
-          int index = exename.IndexOf('"', 1);
-          if (index != -1)
-          {
-            args = exename.Substring(index + 1).Trim();
-            exename = exename.Substring(0, index + 1).Trim();
-          }
-          else
-          {
-            // An unclosed quote gets a closing quote added.
-            exename += "\"";
-          }
+          args = exename.Substring(index + 1).Trim();
+          exename = exename.Substring(0, index + 1).Trim();
+        }
+        else
+        {
+          // An unclosed quote gets a closing quote added.
+          exename += "\"";
         }
       }
       else
