@@ -25,6 +25,8 @@ public static class GlueExample
         var session = (IProDGGlue_DebugSessionInfo)package;
         var razor = (IProDGGlue_RazorInfo)package;
 
+        Console.WriteLine("[Glue] unsubscribed: to perf " + glue.SetProDGMode(ProDGMode.prodgModePerf) + "; now " + glue.GetProDGMode()
+                          + "; to design " + glue.SetProDGMode(ProDGMode.prodgModeDesign));
         ((ProDGModeChangeNotify)glue2.Events).OnProDGModeChange += mode => Console.WriteLine("[Glue] event: mode " + mode);
         Console.WriteLine("[Glue] mode " + glue.GetProDGMode() + "; to debug " + glue2.SetProDGMode(ProDGMode.prodgModeDebug)
                           + "; to perf " + glue.SetProDGMode(ProDGMode.prodgModePerf) + "; now " + glue2.ProDGMode
@@ -137,6 +139,7 @@ public class BrineRelDebugTests : IClassFixture<BrineRelAddInTests.Display>
     {
         string run = Ide("demo.sln /TargetProcesses \"devkit1 0x1234 game.self\" /Command Debug.StepOver /Script \"click:bnNo\" /Macro \""
                          + typeof(GlueExample).Assembly.Location + "\" GlueExample.Run");
+        Assert.Contains("[Glue] unsubscribed: to perf True; now prodgModePerf; to design True\n", run);
         Assert.Contains("[Glue] event: mode prodgModeDebug\n[Glue] event: mode prodgModeDesign\n"
                         + "[Glue] mode prodgModeDesign; to debug True; to perf False; now prodgModeDebug; to design True\n", run);
         Assert.Contains("[Glue] last session: exe=" + Game("game.self") + " args=-level 3 mode=1 dir=" + Game("data") + " mapping=" + Game("map.txt") + " coredump=False", run);

@@ -30,7 +30,7 @@ public class CmdParallelTests
     [Fact]
     public void EchoLinesGatherForTheNextCommandAndTrailingOnesAreDropped()
     {
-        int rc = Run("echo one\necho two\n/bin/sh -c \"echo ran\"\necho never\n", "1", out string output, out _);
+        int rc = Run("echo one\necho two\n \n/bin/sh -c \"echo ran\"\necho never\n\n", "1", out string output, out _);
         Assert.Equal(0, rc);
         Assert.Equal(new[] { "one", "two", "ran" }, output.Split('\n').Select(l => l.Trim()).Where(l => l != "").ToArray());
     }

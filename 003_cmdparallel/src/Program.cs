@@ -41,6 +41,8 @@ namespace cmdparallel
         while(!reader.EndOfStream)
         {
           string cmdline = reader.ReadLine();
+          if (cmdline.Trim().Length == 0)
+            continue;
           if (cmdline.StartsWith("echo "))
           {
             // Consecutive echo lines build up into one message for the next command. Echo lines

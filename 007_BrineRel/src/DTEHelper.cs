@@ -578,7 +578,7 @@ namespace BrineRel
 					// LastBuildInfo counts projects that failed in the last build; zero means
 					// success.
 					return (_dte.Solution.SolutionBuild.LastBuildInfo == 0) ? true : false;
-				} catch (Exception) { return true; }
+				} catch (Exception) { return false; }
 			}
 		}
 		

@@ -60,11 +60,10 @@ namespace BELRAVEL
 
                     try
                     {
-                        // The mode is stored only while a handler is subscribed; with no
-                        // subscriber the assignment is dropped and the getter keeps the old mode.
+                        // The mode is stored whether or not a handler is subscribed.
+                        mode = value;
                         if (_delegate != null)
                         {
-                            mode = value;
                             _delegate(value);
                         }
                     }

@@ -309,8 +309,6 @@ namespace BELRAVEL
             if (_modechange.ProDGModeChange == ProDGMode.prodgModeDesign ||
                 newmode == ProDGMode.prodgModeDesign)
             {
-                // This can still be dropped when the notifier has no subscriber, even though true
-                // is returned.
                 _modechange.ProDGModeChange = newmode;
                 return true;
             }

@@ -592,7 +592,7 @@ namespace BrineRel
                     // LastBuildInfo counts projects that failed, so 0 means success.
                     return (result == 0 ? true : false);
                 }
-                catch (Exception) { return true; }
+                catch (Exception) { return false; }
             }
         }
 

@@ -251,8 +251,6 @@ namespace PriveTra.ProDG
             // pass through design.
             if (modechange.ProDGModeChange == ProDGMode.prodgModeDesign || newmode == ProDGMode.prodgModeDesign)
             {
-                // The setter does not store the mode while no listener is attached, yet true is
-                // still returned.
                 modechange.ProDGModeChange = newmode;
                 return true;
             }

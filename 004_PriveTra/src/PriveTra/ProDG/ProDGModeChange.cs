@@ -88,13 +88,11 @@ namespace PriveTra.ProDG
                 {
                     try
                     {
-                        // While nobody is subscribed the assignment is dropped, so the mode stays
-                        // where it was and the getter keeps returning the old value.
+                        // The mode is stored before the listeners run, so a listener that
+                        // reads the property back sees the new value.
+                        mode = value;
                         if (explicitevents != null)
                         {
-                            // The mode is stored before the listeners run, so a listener that
-                            // reads the property back sees the new value.
-                            mode = value;
                             explicitevents(value);
                         }
                     }
