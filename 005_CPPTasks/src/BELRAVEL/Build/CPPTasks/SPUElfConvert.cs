@@ -41,9 +41,7 @@ namespace BELRAVEL.Build.CPPTasks
         }
         protected override void PostProcessSwitchList()
         {
-            // This assumes AdditionalOptions is never null by this point; a null value would throw
-            // here.
-            base.AdditionalOptions = base.AdditionalOptions.Trim();
+            base.AdditionalOptions = base.AdditionalOptions?.Trim();
         }
 
 

@@ -63,9 +63,7 @@ namespace BELRAVEL.Build.CPPTasks
 		#region Overriden from base class
 		protected override void PostProcessSwitchList()
 		{
-			// Throws if AdditionalOptions was never set, because the getter of the base class can
-			// return null.
-			AdditionalOptions = AdditionalOptions.Trim();
+			AdditionalOptions = AdditionalOptions?.Trim();
 		}
 
 		protected override Encoding ResponseFileEncoding

@@ -94,7 +94,7 @@ namespace BELRAVEL.Build.CPPTasks
 		{
 			// AlwaysAppend searches AdditionalOptions for "-mno-sn-ld", and the trimmed text is
 			// what reaches the command line after the generated switches.
-			this.AdditionalOptions = this.AdditionalOptions.Trim();
+			this.AdditionalOptions = this.AdditionalOptions?.Trim();
 		}
 
 		/// <summary>

@@ -55,7 +55,7 @@ namespace BELRAVEL.Build.CPPTasks
         /// </summary>
         protected override void PostProcessSwitchList()
         {
-            base.AdditionalOptions = base.AdditionalOptions.Trim();
+            base.AdditionalOptions = base.AdditionalOptions?.Trim();
         }
 
         /// <summary>
