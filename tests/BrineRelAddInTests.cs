@@ -183,8 +183,9 @@ public partial class BrineRelAddInTests : IClassFixture<BrineRelAddInTests.Displ
                          + "set:cbAlwaysDistrib=true;set:tbMaxDistribProjs=99;set:tbProfileXmlPath=" + missing + ";click:OK;dump;click:OK;"
                          + "dump;click:Cancel;"
                          + "dump;set:tbProfileXmlPath=" + profile + ";click:OK;"
-                         + "dump;click:Cancel\"", new Dictionary<string, string>());
+                         + "dump;set:tbMaxDistribProjs=abc;click:OK\"", new Dictionary<string, string>());
         Assert.Contains("[Dialog]   message: Invalid path: \"" + missing + "\"", run);
+        Assert.DoesNotContain("[IDE] error", run);
         Assert.Contains("CheckBox cbTtyOutputWin: [x] Send target TTY output to the Output window", run);
         Assert.Contains("CheckBox cbAlwaysDistrib: [x] Always build distributed", run);
         Assert.Contains("TextBox tbMaxDistribProjs: 32\n", run);

@@ -96,7 +96,8 @@ public class BrineRelDebugTests : IClassFixture<BrineRelAddInTests.Display>
 
         // Start new instance on a project that is not the startup project launches that project.
         string menu = Path.Combine(_dir, "menu", "menu.vcxproj");
-        Project(menu, "Application", "<LocalDebuggerCommandArguments>-menu</LocalDebuggerCommandArguments><LocalDebuggerTarget>devkit2</LocalDebuggerTarget>");
+        Project(menu, "Application", "<LocalDebuggerCommandArguments>-menu</LocalDebuggerCommandArguments><LocalDebuggerTarget>devkit2</LocalDebuggerTarget>"
+                + "<LocalDebuggerSourceFileExtension>c</LocalDebuggerSourceFileExtension><LocalDebuggerIncludes>menu.c ,menu.c</LocalDebuggerIncludes>");
         File.WriteAllText(menu, File.ReadAllText(menu).Replace("</Project>", "<ItemGroup><ClCompile Include=\"menu.c\" /></ItemGroup></Project>"));
         File.WriteAllText(Path.Combine(_dir, "menu", "menu.c"), "");
         File.WriteAllText(Path.Combine(_dir, "demo.sln"), File.ReadAllText(Path.Combine(_dir, "demo.sln"))

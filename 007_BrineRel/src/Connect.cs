@@ -618,7 +618,7 @@ namespace BrineRel
                 if ((platformStatus & vsCommandStatus.vsCommandStatusSupported) != 0)
                 {
                     status = platformStatus;
-                    if ((platformStatus & vsCommandStatus.vsCommandStatusSupported) != 0) break;
+                    if ((platformStatus & vsCommandStatus.vsCommandStatusEnabled) != 0) break;
                 }
             }
         }

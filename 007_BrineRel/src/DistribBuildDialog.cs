@@ -39,9 +39,11 @@ namespace BrineRel
 			int defaultVal = int.Parse(GlobalSettings.GetVsiSettingDefault(GlobalSettings.ID.MaxDistribBuildProjs).ToString());
 			if (this.tbMaxDistribProjs.Text != defaultVal.ToString()) // save only if different from default
 			{
-				// int.Parse throws on non-numeric text, and the exception leaves OnOK. Range
-				// clamping happens only when the page is reloaded.
-				GlobalSettings.SetVsiSetting(GlobalSettings.ID.MaxDistribBuildProjs, int.Parse(this.tbMaxDistribProjs.Text));
+				// Non-numeric text keeps the earlier value. Range clamping happens only when the page
+				// is reloaded.
+				int maxProjs;
+				if (int.TryParse(this.tbMaxDistribProjs.Text, out maxProjs))
+					GlobalSettings.SetVsiSetting(GlobalSettings.ID.MaxDistribBuildProjs, maxProjs);
 			}
 			else
 			{

@@ -153,7 +153,7 @@ static class DistributedBuild
       try
       {
         // must open the a key under LocalMachine, sub key is under HKLM\SOFTWARE
-        RegistryKey regKey = Registry.LocalMachine.OpenSubKey(GlobalValues.IncrediRegistryKey);
+        using RegistryKey regKey = Registry.LocalMachine.OpenSubKey(GlobalValues.IncrediRegistryKey);
         // A missing key or "Folder" value throws, and that is reported as not installed.
         return regKey.GetValue("Folder").ToString();
       }
@@ -288,6 +288,12 @@ static class DistributedBuild
       {
         try { if (!_master.HasExited) _master.Kill(); } catch (InvalidOperationException) { /* never started */ }
         _master = null;
+      }
+      // A failed start leaves the duplicated stop handle open, so it is closed here too.
+      if (_win32stop != IntPtr.Zero)
+      {
+        Win32Api.CloseHandle(_win32stop);
+        _win32stop = IntPtr.Zero;
       }
       return true;
     }

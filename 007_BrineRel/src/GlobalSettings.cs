@@ -43,7 +43,7 @@ namespace BrineRel
             // access error all give null.
             try
             {
-                RegistryKey MyKey = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey);
+                using RegistryKey MyKey = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey);
                 if (MyKey != null)
                 {
                     return MyKey.GetValue(Setting.ToString());
@@ -76,7 +76,7 @@ namespace BrineRel
             {
                 // The key is created when it does not exist yet, so the first write of any setting
                 // also creates the key.
-                RegistryKey MyKey = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey, true) ?? 
+                using RegistryKey MyKey = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey, true) ?? 
                     Registry.CurrentUser.CreateSubKey(GlobalValues.VsiRegistryKey);
 
                 if (MyKey != null)
@@ -99,7 +99,7 @@ namespace BrineRel
         {
             try
             {
-                RegistryKey MyKey = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey, true);
+                using RegistryKey MyKey = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey, true);
                 if (MyKey != null)
                 {
                     // Removing a value that is not stored throws inside the try and is silently
@@ -120,7 +120,7 @@ namespace BrineRel
         {
             try
             {
-                RegistryKey MyKey = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey);
+                using RegistryKey MyKey = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey);
                 if (MyKey != null)
                 {
                     return MyKey.GetValue(Setting.ToString()) != null;

@@ -69,9 +69,8 @@ namespace BrineRel
 
                 // get the project directory
                 // used if it is needed to consturct full paths to files in the project directory
-                string projectdirectorypath = DTEHelper.DTE.Solution.Projects.Item(1).FullName;
-                // Keeps the folder of the first project in the solution, which may not be the
-                // project being debugged, with no trailing backslash.
+                string projectdirectorypath = DTEHelper.GetProjectFromConfig(config).FullName;
+                // Keeps the folder of the project being debugged, with no trailing backslash.
                 projectdirectorypath = projectdirectorypath.Substring(0, projectdirectorypath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }));
 
                 // get the file extension mapping settings from the property pages
@@ -117,9 +116,8 @@ namespace BrineRel
                         // if original list is not empty fails some validation so we need to break
                         foreach (string scurr in ngpincludes.Split(','))
                         {
-                            // The trimmed name is stored for the file checks, but the extension is
-                            // taken from the untrimmed entry, so trailing spaces can make a valid
-                            // extension fail to match.
+                            // The extension is taken from the trimmed name, which is also what the
+                            // file checks use.
                             string sfile = scurr.Trim();
                             bool found = false;
 
@@ -127,13 +125,13 @@ namespace BrineRel
                             if ((sourcefileformat != null) && (sourcefileformat.Length > 0))
                             {
                                 int index;
-                                index = scurr.LastIndexOfAny(new char[] { '.' });
+                                index = sfile.LastIndexOfAny(new char[] { '.' });
                                 // Requires a dot that is neither the first nor the last character,
                                 // so ".c" and "file." have no extension and fail.
-                                if ((index > 0) && (index < (scurr.Length - 1)))
+                                if ((index > 0) && (index < (sfile.Length - 1)))
                                 {
 
-                                    string sourceExtension = scurr.Substring(index + 1);
+                                    string sourceExtension = sfile.Substring(index + 1);
                                     if (String.Compare(sourceExtension, sourcefileformat) == 0)
                                     {
                                         // found the proper extension so we add the file to the list
@@ -155,11 +153,11 @@ namespace BrineRel
                                     nextheaderformat = currheaderformat.Trim();
 
                                     int index;
-                                    index = scurr.LastIndexOfAny(new char[] { '.' });
-                                    if ((index > 0) && (index < (scurr.Length - 1)))
+                                    index = sfile.LastIndexOfAny(new char[] { '.' });
+                                    if ((index > 0) && (index < (sfile.Length - 1)))
                                     {
 
-                                        string headerExtension = scurr.Substring(index + 1);
+                                        string headerExtension = sfile.Substring(index + 1);
                                         if (String.Compare(headerExtension, nextheaderformat) == 0)
                                         {
                                             // found the proper extension so we add the file to the list
@@ -204,11 +202,11 @@ namespace BrineRel
                         if ((sourcefileformat != null) && (sourcefileformat.Length > 0))
                         {
                             int index;
-                            index = scurr.LastIndexOfAny(new char[] { '.' });
-                            if ((index > 0) && (index < (scurr.Length - 1)))
+                            index = sfile.LastIndexOfAny(new char[] { '.' });
+                            if ((index > 0) && (index < (sfile.Length - 1)))
                             {
 
-                                string sourceExtension = scurr.Substring(index + 1);
+                                string sourceExtension = sfile.Substring(index + 1);
                                 if (String.Compare(sourceExtension, sourcefileformat) == 0)
                                 {
                                     // found the proper source extension so we add the file to the list

@@ -27,9 +27,8 @@ namespace BrineRel
                 if(File.Exists(exepath))
                 {
                     string toolpath = ToolPath;
-                    // Returns null if reading a setting fails, and the tool is then started with
-                    // no arguments.
-                    string toolargs = GetToolArgs(config, captureout);
+                    // Null if reading a setting fails, which is reported as a failed run.
+                    string toolargs = GetToolArgs(config, captureout) ?? throw new InvalidOperationException();
                     string runmsg = string.Format("{0} {1}\n", Path.GetFileName(toolpath), toolargs);
                     // The command line is echoed to the debug pane before the launch.
                     DTEHelper.OutputText(runmsg, ResourceUtil.GetString("IDE_DebugOutputPane_Name")); 

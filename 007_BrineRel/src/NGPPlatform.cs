@@ -277,8 +277,8 @@ namespace BrineRel
             {
                 case "AttachToProcess":
                     // varIn must hold a quoted target name followed by a process id; a null varIn
-                    // throws here.
-                    return AttachToProcess(varIn.ToString());
+                    // gives false.
+                    return AttachToProcess(varIn?.ToString());
             }
             return false;
         }

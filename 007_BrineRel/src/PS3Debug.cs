@@ -185,9 +185,8 @@ namespace BrineRel
                         // The configuration is looked up with an id made of the project name, an
                         // ampersand and the configuration name.
                         EnvDTE.Configuration projconfig = DTEHelper.GetProjectConfigFromID(projectpath + "&" + deps[projectpath]);
-                        // This tests the debugged configuration's platform, not the dependency's,
-                        // so either every dependency is processed or none is.
-                        if (config.PlatformName == platformwanted)
+                        // Only a dependency whose configuration is for this platform is searched.
+                        if (projconfig?.PlatformName == platformwanted)
                         {
                             Microsoft.VisualStudio.VCProjectEngine.VCConfiguration vcconfig = DTEHelper.GetVCConfigurationForProject(projconfig);
                             outdir = vcconfig.Evaluate("$(TargetDir)");

@@ -19,9 +19,8 @@ namespace BrineRel
                 if (File.Exists(exepath))
                 {
                     string toolpath = ToolPath;
-                    // Returns null if reading any setting fails, and then the process starts with
-                    // no arguments.
-                    string toolargs = GetToolArgs(config, captureout);
+                    // Null if reading any setting fails, which is reported as a failed run.
+                    string toolargs = GetToolArgs(config, captureout) ?? throw new InvalidOperationException();
                     string runmsg = string.Format("{0} {1}\n", Path.GetFileName(toolpath), toolargs);
                     // The full command line is echoed to the debug pane before launch so the user
                     // can see exactly what was run.
@@ -150,7 +149,7 @@ namespace BrineRel
             }
             catch (Exception)
             {
-                // Null means the settings could not be read; Run still starts the tool with it.
+                // Null means the settings could not be read.
                 return null;
             }
         }

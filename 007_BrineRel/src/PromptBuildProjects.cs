@@ -16,9 +16,8 @@ public class PromptBuildProjects : Form
     {
       if (dirty != null)
       {
-        string[] arr = new string[dirty.Length];
-        // Only the first MaxDisplayItems names are filled in; the rest of the array stays null and
-        // shows as empty lines.
+        string[] arr = new string[Math.Min(dirty.Length, MaxDisplayItems)];
+        // Only the first MaxDisplayItems names are shown.
         for (int i = Math.Min(dirty.Length, MaxDisplayItems), j = 0; j < i; ++j) // limit by x
           arr[j] = "   " + (string)dirty.GetValue(j);
         tbOutOfDate.Lines = arr;

@@ -29,6 +29,8 @@ namespace BrineRel.NGP
 		{
 			if (disposing && components != null)
 				components.Dispose();
+			if (disposing)
+				_runProc.Dispose();
 			base.Dispose(disposing);
 		}
 		#endregion
@@ -226,6 +228,9 @@ namespace BrineRel.NGP
 
 		private void Tool_Exited(object sender, EventArgs e)
 		{
+			// Waits until the redirected output has been read to its end, so an error line seen
+			// just before the exit is counted.
+			_runProc.WaitForExit();
 			// A workaround for threading issue since processing data requires
 			// modifying Windows UI elements, which must be done on the main GUI thread.
 			// Control.Invoke is used to marshal the call to the correct thread.
@@ -257,8 +262,8 @@ namespace BrineRel.NGP
 		/// </summary>
 		private string ToolPath
 		{
-			// Path.Combine throws if BELRAVEL_ROOT_DIR is not set.
-			get { return Path.Combine(Environment.GetEnvironmentVariable("BELRAVEL_ROOT_DIR"), @"PSP2\Tools\Target Manager Server\bin\psp2ctrl.exe"); }
+			// Without BELRAVEL_ROOT_DIR the path is relative, and starting the tool fails.
+			get { return Path.Combine(Environment.GetEnvironmentVariable("BELRAVEL_ROOT_DIR") ?? "", @"PSP2\Tools\Target Manager Server\bin\psp2ctrl.exe"); }
 		}
 		#endregion
 	}
