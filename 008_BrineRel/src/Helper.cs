@@ -15,8 +15,9 @@ namespace BrineRel
             if (text.Contains("$("))
             {
                 // "$(VAR)" becomes "%VAR%". Each pass replaces the first "$(" and then the first
-                // ")" after it. For example, "a$(X)b" becomes "a%X%b".
-                for (int index = text.IndexOf("$("); index != -1; index = text.IndexOf("$("))
+                // ")" after it. For example, "a$(X)b" becomes "a%X%b". A "$(" with no ")" after it
+                // is left as it is.
+                for (int index = text.IndexOf("$("); index != -1 && text.IndexOf(")", index) != -1; index = text.IndexOf("$("))
                 {
                     text = text.Substring(0, index) + "%" + text.Substring(index + 2);
                     index = text.IndexOf(")", index);
