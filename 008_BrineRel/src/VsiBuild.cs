@@ -239,12 +239,13 @@ namespace BrineRel
                     }
                     string dtbId = startMsgPrefix + _distribsession.ID;
                     // These properties are added before Start. If the session fails to start, they
-                    // stay in the arguments even though the build is then run locally.
+                    // are cut off again, with the distributed /m, for the local build.
                     args += " /p:DistributedBuild=true /p:DistributedBuildId=" + dtbId;
                     if (!_distribsession.Start())
                     {
                         // fall back on local build
                         _distribsession = null;
+                        args = args.Substring(0, args.LastIndexOf(" /m:")) + string.Format(" /m:{0}", MaxConcurrentBuilds);
 
                         Console.WriteLine("Failed to start distributed bild system. Performing local build.");
                         _distrib = DistributedBuild.Type.LOCAL;
