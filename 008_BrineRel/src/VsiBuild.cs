@@ -468,8 +468,8 @@ namespace BrineRel
 
         /// <summary>
         /// Called on thread-pool threads for both streams, so stdout and stderr lines can
-        /// interleave in the file. Write errors are swallowed so that logging never stops the
-        /// build.
+        /// interleave in the file; each line is written whole under a lock. Write errors are
+        /// swallowed so that logging never stops the build.
         /// </summary>
         private void ReceiveStandardErrorOrOutputData(DataReceivedEventArgs e)
         {
@@ -477,8 +477,11 @@ namespace BrineRel
             {
                 if (e.Data != null)
                 {
-                    Console.WriteLine(e.Data);
-                    _outwriter.WriteLine(e.Data);
+                    lock (_outwriter)
+                    {
+                        Console.WriteLine(e.Data);
+                        _outwriter.WriteLine(e.Data);
+                    }
                 }
             }
             catch (Exception)
