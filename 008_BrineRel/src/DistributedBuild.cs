@@ -166,9 +166,11 @@ namespace BrineRel
             {
                 try
                 {
-                    RegistryKey k = Registry.LocalMachine.OpenSubKey(GlobalValues.IncrediRegistryKey);
-                    Object obj = k.GetValue("Folder");
-                    return obj.ToString();
+                    using (RegistryKey k = Registry.LocalMachine.OpenSubKey(GlobalValues.IncrediRegistryKey))
+                    {
+                        Object obj = k.GetValue("Folder");
+                        return obj.ToString();
+                    }
                 }
                 catch (Exception) { }
 
@@ -283,16 +285,16 @@ namespace BrineRel
                         _master.Kill();
                     }
                     _master = null;
-                    if (_win32stop != IntPtr.Zero)
-                    {
-                        Win32Api.CloseHandle(_win32stop);
-                        _win32stop = IntPtr.Zero;
-                    }
                 }
                 else if (_master != null)
                 {
                     try { if (!_master.HasExited) _master.Kill(); } catch (InvalidOperationException) { /* never started */ }
                     _master = null;
+                }
+                if (_win32stop != IntPtr.Zero)
+                {
+                    Win32Api.CloseHandle(_win32stop);
+                    _win32stop = IntPtr.Zero;
                 }
                 return true;
             }
@@ -434,9 +436,11 @@ namespace BrineRel
                     if (aborted)
                     {
                         var psi = new ProcessStartInfo(XgConsolePath, @"/Stop") { UseShellExecute = false, CreateNoWindow = true };
-                        var process = new Process { StartInfo = psi };
-                        process.Start();
-                        process.WaitForExit(MAXWAIT);
+                        using (var process = new Process { StartInfo = psi })
+                        {
+                            process.Start();
+                            process.WaitForExit(MAXWAIT);
+                        }
                     }
                     _running = false;
                     _eventstop.Set();

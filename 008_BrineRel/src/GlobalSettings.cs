@@ -14,10 +14,12 @@ namespace BrineRel
         {
             try
             {
-                RegistryKey rk = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey);
-                if (rk != null)
+                using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey))
                 {
-                    return rk.GetValue(Setting.ToString());
+                    if (rk != null)
+                    {
+                        return rk.GetValue(Setting.ToString());
+                    }
                 }
             }
             catch (System.Exception)
@@ -41,12 +43,13 @@ namespace BrineRel
             {
                 // Opens the key for writing, creating it if it does not exist yet. Failures are
                 // ignored, so a lost write goes unnoticed.
-                RegistryKey rk = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey, true) ??
-                                 Registry.CurrentUser.CreateSubKey(GlobalValues.VsiRegistryKey);
-     
-                if (rk != null)
+                using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey, true) ??
+                                        Registry.CurrentUser.CreateSubKey(GlobalValues.VsiRegistryKey))
                 {
-                    rk.SetValue(Setting.ToString(), Value);
+                    if (rk != null)
+                    {
+                        rk.SetValue(Setting.ToString(), Value);
+                    }
                 }
             }
             catch (System.Exception)
@@ -58,12 +61,14 @@ namespace BrineRel
         {
             try
             {
-                RegistryKey rk = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey, true);
-                if (rk != null)
+                using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey, true))
                 {
-                    // DeleteValue throws when the value is absent, and the catch below swallows
-                    // that.
-                    rk.DeleteValue(Setting.ToString());
+                    if (rk != null)
+                    {
+                        // DeleteValue throws when the value is absent, and the catch below swallows
+                        // that.
+                        rk.DeleteValue(Setting.ToString());
+                    }
                 }
             }
             catch (System.Exception)
@@ -75,10 +80,12 @@ namespace BrineRel
         {
             try
             {
-                RegistryKey rk = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey);
-                if (rk != null)
+                using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey))
                 {
-                    return rk.GetValue(Setting.ToString()) != null;
+                    if (rk != null)
+                    {
+                        return rk.GetValue(Setting.ToString()) != null;
+                    }
                 }
             }
             catch (System.Exception)

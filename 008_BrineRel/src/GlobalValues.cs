@@ -12,12 +12,14 @@ namespace BrineRel
             {
                 try
                 {
-                    RegistryKey r = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\BELRAVEL\ProDG Visual Studio Integration 2010", false);
-                    if (r != null)
+                    using (RegistryKey r = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\BELRAVEL\ProDG Visual Studio Integration 2010", false))
                     {
-                        // Throws if the "Version" value is absent, and the catch then returns the
-                        // placeholder.
-                        return r.GetValue("Version").ToString();
+                        if (r != null)
+                        {
+                            // Throws if the "Version" value is absent, and the catch then returns the
+                            // placeholder.
+                            return r.GetValue("Version").ToString();
+                        }
                     }
                 }
                 catch (System.Exception)

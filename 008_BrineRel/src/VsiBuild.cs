@@ -340,11 +340,13 @@ namespace BrineRel
             RegistryKey rk;
             try
             {
-                rk = Registry.LocalMachine.OpenSubKey(VCREG, false);
-                if (rk != null)
+                using (rk = Registry.LocalMachine.OpenSubKey(VCREG, false))
                 {
-                    dir = rk.GetValue("FrameworkDir32").ToString();
-                    ver = rk.GetValue("FrameworkVer32").ToString();
+                    if (rk != null)
+                    {
+                        dir = rk.GetValue("FrameworkDir32").ToString();
+                        ver = rk.GetValue("FrameworkVer32").ToString();
+                    }
                 }
             }
             catch(Exception ex)
@@ -374,10 +376,12 @@ namespace BrineRel
             {
                 try
                 {
-                    RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\VisualStudio\10.0\General");
-                    if (rk != null)
+                    using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\VisualStudio\10.0\General"))
                     {
-                        return (int)rk.GetValue("MaxConcurrentBuilds");
+                        if (rk != null)
+                        {
+                            return (int)rk.GetValue("MaxConcurrentBuilds");
+                        }
                     }
                 }
                 catch (Exception)
@@ -406,27 +410,29 @@ namespace BrineRel
                 string verb = "m";
                 try
                 {
-                    RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\VisualStudio\10.0\General");
-                    if (rk != null)
+                    using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\VisualStudio\10.0\General"))
                     {
-                        int currVerb = (int)rk.GetValue("MSBuildLoggerVerbosity");
-                        switch (currVerb)
+                        if (rk != null)
                         {
-                            case 0: // Quiet
-                                verb = "q";
-                                break;
-                            case 1: // Minimal
-                                verb = "m";
-                                break;
-                            case 2: // Normal
-                                verb = "n";
-                                break;
-                            case 3: // Detailed
-                                verb = "d";
-                                break;
-                            case 4: // Diagnostic
-                                verb = "diag";
-                                break;
+                            int currVerb = (int)rk.GetValue("MSBuildLoggerVerbosity");
+                            switch (currVerb)
+                            {
+                                case 0: // Quiet
+                                    verb = "q";
+                                    break;
+                                case 1: // Minimal
+                                    verb = "m";
+                                    break;
+                                case 2: // Normal
+                                    verb = "n";
+                                    break;
+                                case 3: // Detailed
+                                    verb = "d";
+                                    break;
+                                case 4: // Diagnostic
+                                    verb = "diag";
+                                    break;
+                            }
                         }
                     }
                 }
