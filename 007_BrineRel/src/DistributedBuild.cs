@@ -277,19 +277,12 @@ static class DistributedBuild
         if (_master != null && !_master.WaitForExit(MAXWAIT))
           _master.Kill();
         _master = null;
-
-        if (_win32stop != IntPtr.Zero)
-        {
-          Win32Api.CloseHandle(_win32stop);
-          _win32stop = IntPtr.Zero;
-        }
       }
       else if (_master != null)
       {
         try { if (!_master.HasExited) _master.Kill(); } catch (InvalidOperationException) { /* never started */ }
         _master = null;
       }
-      // A failed start leaves the duplicated stop handle open, so it is closed here too.
       if (_win32stop != IntPtr.Zero)
       {
         Win32Api.CloseHandle(_win32stop);

@@ -166,11 +166,9 @@ namespace BrineRel
             {
                 try
                 {
-                    using (RegistryKey k = Registry.LocalMachine.OpenSubKey(GlobalValues.IncrediRegistryKey))
-                    {
-                        Object obj = k.GetValue("Folder");
-                        return obj.ToString();
-                    }
+                    using RegistryKey k = Registry.LocalMachine.OpenSubKey(GlobalValues.IncrediRegistryKey);
+                    Object obj = k.GetValue("Folder");
+                    return obj.ToString();
                 }
                 catch (Exception) { }
 
@@ -436,11 +434,9 @@ namespace BrineRel
                     if (aborted)
                     {
                         var psi = new ProcessStartInfo(XgConsolePath, @"/Stop") { UseShellExecute = false, CreateNoWindow = true };
-                        using (var process = new Process { StartInfo = psi })
-                        {
-                            process.Start();
-                            process.WaitForExit(MAXWAIT);
-                        }
+                        using var process = new Process { StartInfo = psi };
+                        process.Start();
+                        process.WaitForExit(MAXWAIT);
                     }
                     _running = false;
                     _eventstop.Set();

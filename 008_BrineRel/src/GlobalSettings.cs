@@ -14,12 +14,10 @@ namespace BrineRel
         {
             try
             {
-                using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey))
+                using RegistryKey rk = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey);
+                if (rk != null)
                 {
-                    if (rk != null)
-                    {
-                        return rk.GetValue(Setting.ToString());
-                    }
+                    return rk.GetValue(Setting.ToString());
                 }
             }
             catch (System.Exception)
@@ -43,13 +41,12 @@ namespace BrineRel
             {
                 // Opens the key for writing, creating it if it does not exist yet. Failures are
                 // ignored, so a lost write goes unnoticed.
-                using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey, true) ??
-                                        Registry.CurrentUser.CreateSubKey(GlobalValues.VsiRegistryKey))
+                using RegistryKey rk = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey, true) ??
+                                 Registry.CurrentUser.CreateSubKey(GlobalValues.VsiRegistryKey);
+     
+                if (rk != null)
                 {
-                    if (rk != null)
-                    {
-                        rk.SetValue(Setting.ToString(), Value);
-                    }
+                    rk.SetValue(Setting.ToString(), Value);
                 }
             }
             catch (System.Exception)
@@ -61,14 +58,12 @@ namespace BrineRel
         {
             try
             {
-                using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey, true))
+                using RegistryKey rk = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey, true);
+                if (rk != null)
                 {
-                    if (rk != null)
-                    {
-                        // DeleteValue throws when the value is absent, and the catch below swallows
-                        // that.
-                        rk.DeleteValue(Setting.ToString());
-                    }
+                    // DeleteValue throws when the value is absent, and the catch below swallows
+                    // that.
+                    rk.DeleteValue(Setting.ToString());
                 }
             }
             catch (System.Exception)
@@ -80,12 +75,10 @@ namespace BrineRel
         {
             try
             {
-                using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey))
+                using RegistryKey rk = Registry.CurrentUser.OpenSubKey(GlobalValues.VsiRegistryKey);
+                if (rk != null)
                 {
-                    if (rk != null)
-                    {
-                        return rk.GetValue(Setting.ToString()) != null;
-                    }
+                    return rk.GetValue(Setting.ToString()) != null;
                 }
             }
             catch (System.Exception)

@@ -12,14 +12,12 @@ namespace BrineRel
             {
                 try
                 {
-                    using (RegistryKey r = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\BELRAVEL\ProDG Visual Studio Integration 2010", false))
+                    using RegistryKey r = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\BELRAVEL\ProDG Visual Studio Integration 2010", false);
+                    if (r != null)
                     {
-                        if (r != null)
-                        {
-                            // Throws if the "Version" value is absent, and the catch then returns the
-                            // placeholder.
-                            return r.GetValue("Version").ToString();
-                        }
+                        // Throws if the "Version" value is absent, and the catch then returns the
+                        // placeholder.
+                        return r.GetValue("Version").ToString();
                     }
                 }
                 catch (System.Exception)
@@ -66,7 +64,7 @@ namespace BrineRel
             get
             {
                 // Returns the Visual Studio 2010 Install Directory
-                RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\10.0");
+                using RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\10.0");
                 if (rk != null)
                 {
                     // Unlike the other accessors, this one has no catch, so registry errors reach

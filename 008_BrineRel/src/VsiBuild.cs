@@ -341,12 +341,10 @@ namespace BrineRel
             try
             {
                 using (rk = Registry.LocalMachine.OpenSubKey(VCREG, false))
+                if (rk != null)
                 {
-                    if (rk != null)
-                    {
-                        dir = rk.GetValue("FrameworkDir32").ToString();
-                        ver = rk.GetValue("FrameworkVer32").ToString();
-                    }
+                    dir = rk.GetValue("FrameworkDir32").ToString();
+                    ver = rk.GetValue("FrameworkVer32").ToString();
                 }
             }
             catch(Exception ex)
@@ -376,12 +374,10 @@ namespace BrineRel
             {
                 try
                 {
-                    using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\VisualStudio\10.0\General"))
+                    using RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\VisualStudio\10.0\General");
+                    if (rk != null)
                     {
-                        if (rk != null)
-                        {
-                            return (int)rk.GetValue("MaxConcurrentBuilds");
-                        }
+                        return (int)rk.GetValue("MaxConcurrentBuilds");
                     }
                 }
                 catch (Exception)
@@ -410,29 +406,27 @@ namespace BrineRel
                 string verb = "m";
                 try
                 {
-                    using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\VisualStudio\10.0\General"))
+                    using RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\VisualStudio\10.0\General");
+                    if (rk != null)
                     {
-                        if (rk != null)
+                        int currVerb = (int)rk.GetValue("MSBuildLoggerVerbosity");
+                        switch (currVerb)
                         {
-                            int currVerb = (int)rk.GetValue("MSBuildLoggerVerbosity");
-                            switch (currVerb)
-                            {
-                                case 0: // Quiet
-                                    verb = "q";
-                                    break;
-                                case 1: // Minimal
-                                    verb = "m";
-                                    break;
-                                case 2: // Normal
-                                    verb = "n";
-                                    break;
-                                case 3: // Detailed
-                                    verb = "d";
-                                    break;
-                                case 4: // Diagnostic
-                                    verb = "diag";
-                                    break;
-                            }
+                            case 0: // Quiet
+                                verb = "q";
+                                break;
+                            case 1: // Minimal
+                                verb = "m";
+                                break;
+                            case 2: // Normal
+                                verb = "n";
+                                break;
+                            case 3: // Detailed
+                                verb = "d";
+                                break;
+                            case 4: // Diagnostic
+                                verb = "diag";
+                                break;
                         }
                     }
                 }
