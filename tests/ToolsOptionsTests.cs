@@ -101,6 +101,11 @@ public class ToolsOptionsTests : IDisposable
             make.OnOK();
             Assert.Equal(1, User("", "VerboseBuild"));
             Assert.Null(User("", "XgeProfilePath"));
+            Ctl<TextBox>(make, "tbProfileXmlPath").Text = @"C:\sdk\my.xml";
+            make.OnOK();
+            Ctl<TextBox>(make, "tbProfileXmlPath").Text = @"C:\sdk\Common\VSI\incredibuild.xml";
+            make.OnOK();
+            Assert.Null(User("", "XgeProfilePath"));
         }
         finally { Environment.SetEnvironmentVariable("BELRAVEL_ROOT_DIR", null); }
     }

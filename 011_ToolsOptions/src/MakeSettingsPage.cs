@@ -315,9 +315,21 @@ namespace ToolsOptions
 			string xgeProfilePath = tbProfileXmlPath.Text;
 
 			// The default path is not stored, so it keeps following the environment variable. A
-			// previously stored path is left in place when the text matches the default.
+			// previously stored path is removed when the text matches the default.
 			if(xgeProfilePath != GetDefaultXgeProfilePath())
 				SetVsiSetting("XgeProfilePath", xgeProfilePath);
+			else
+			{
+				using(RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\PriveTra\\ProDG VSI.NET", true))
+				{
+					if(key != null)
+						key.DeleteValue("XgeProfilePath", false);
+				}
+
+				// A machine-wide path would show again in its place, so the default is stored over it.
+				if(GetVsiSetting("XgeProfilePath") != null)
+					SetVsiSetting("XgeProfilePath", xgeProfilePath);
+			}
 		}
 
 		public void GetProperties(ref object PropertiesObject)
