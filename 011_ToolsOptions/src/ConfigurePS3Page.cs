@@ -156,6 +156,7 @@ namespace ToolsOptions
             if (null != rk)
             {
                 object value = rk.GetValue(Name);
+                rk.Close();
 
                 if (null != value)
                     return value;
@@ -165,7 +166,8 @@ namespace ToolsOptions
             rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\PriveTra\\ProDG VSI.NET" + subkey);
 
             if (null != rk)
-                return rk.GetValue(Name);
+                using (rk)
+                    return rk.GetValue(Name);
 
             //---- not found, return null ----------//
             return null;
@@ -200,7 +202,8 @@ namespace ToolsOptions
 
             //---- and set the value ----------------//
             if (null != rk)
-                rk.SetValue(Name, Value);
+                using (rk)
+                    rk.SetValue(Name, Value);
         }
 
 

@@ -244,6 +244,7 @@ namespace ToolsOptions
 			if(key != null)
 			{
 				object obj = key.GetValue(Name);
+				key.Close();
 
 				if(obj != null)
 				{
@@ -256,7 +257,8 @@ namespace ToolsOptions
 			key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\PriveTra\\ProDG VSI.NET" + fullSubKey);
 
 			if(key != null)
-				return key.GetValue(Name);
+				using(key)
+					return key.GetValue(Name);
 			else
 				return null;
 		}
@@ -279,7 +281,8 @@ namespace ToolsOptions
 				key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\PriveTra\\ProDG VSI.NET" + fullSubKey);
 
 			if(key != null)
-				key.SetValue(Name, Value);
+				using(key)
+					key.SetValue(Name, Value);
 		}
 	}
 }

@@ -634,18 +634,21 @@ namespace ToolsOptions
 
             // make sure the parent key exists
             string subKey = "SOFTWARE\\PriveTra\\ProDG VSI.NET\\Target Info";
-            if (Registry.CurrentUser.OpenSubKey(subKey) == null)
-                Registry.CurrentUser.CreateSubKey(subKey);
+            using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(subKey))
+                if (rk == null)
+                    Registry.CurrentUser.CreateSubKey(subKey)?.Close();
             
             // make sure the target key exists
             subKey += @"\" + RegTarget;
-            if (Registry.CurrentUser.OpenSubKey(subKey) == null)
-                Registry.CurrentUser.CreateSubKey(subKey);
+            using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(subKey))
+                if (rk == null)
+                    Registry.CurrentUser.CreateSubKey(subKey)?.Close();
 
             // make sure the directories key exists
             subKey += @"\Directories";
-            if (Registry.CurrentUser.OpenSubKey(subKey) == null)
-                Registry.CurrentUser.CreateSubKey(subKey);
+            using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(subKey))
+                if (rk == null)
+                    Registry.CurrentUser.CreateSubKey(subKey)?.Close();
 
             SetVsiSetting(RegDirs, newStr, @"Target Info\" + RegTarget + @"\Directories");
         }
@@ -674,13 +677,15 @@ namespace ToolsOptions
 
             // make sure the parent key exists
             string subKey = "SOFTWARE\\PriveTra\\ProDG VSI.NET\\Target Info";
-            if (Registry.CurrentUser.OpenSubKey(subKey) == null)
-                Registry.CurrentUser.CreateSubKey(subKey);
+            using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(subKey))
+                if (rk == null)
+                    Registry.CurrentUser.CreateSubKey(subKey)?.Close();
 
             // make sure the target key exists
             subKey += @"\" + RegTarget;
-            if (Registry.CurrentUser.OpenSubKey(subKey) == null)
-                Registry.CurrentUser.CreateSubKey(subKey);
+            using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(subKey))
+                if (rk == null)
+                    Registry.CurrentUser.CreateSubKey(subKey)?.Close();
 
             SetVsiSetting("Standard Libs", newStr, @"Target Info\" + RegTarget);
         }
@@ -882,6 +887,7 @@ namespace ToolsOptions
             if (null != rk)
             {
                 object value = rk.GetValue(Name);
+                rk.Close();
 
                 if (null != value)
                     return value;
@@ -891,7 +897,8 @@ namespace ToolsOptions
             rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\PriveTra\\ProDG VSI.NET" + subkey);
 
             if (null != rk)
-                return rk.GetValue(Name);
+                using (rk)
+                    return rk.GetValue(Name);
 
             //---- not found, return null ----------//
             return null;
@@ -934,7 +941,8 @@ namespace ToolsOptions
 
             //---- and set the value ----------------//
             if (null != rk)
-                rk.SetValue(Name, Value);
+                using (rk)
+                    rk.SetValue(Name, Value);
         }
 
         /// <summary>

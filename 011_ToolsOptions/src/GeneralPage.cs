@@ -182,6 +182,7 @@ namespace ToolsOptions
 			if(key != null)
 			{
 				object obj = key.GetValue(Name);
+				key.Close();
 
 				if(obj != null)
 				{
@@ -194,7 +195,8 @@ namespace ToolsOptions
 			key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\PriveTra\\ProDG VSI.NET");
 
 			if(key != null)
-				return key.GetValue(Name);
+				using(key)
+					return key.GetValue(Name);
 			else
 				return null;
 		}
@@ -210,7 +212,8 @@ namespace ToolsOptions
 				key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\PriveTra\\ProDG VSI.NET");
 
 			if(key != null)
-				key.SetValue(Name, Value);
+				using(key)
+					key.SetValue(Name, Value);
 		}
 	}
 }
