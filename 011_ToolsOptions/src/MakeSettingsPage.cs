@@ -325,10 +325,6 @@ namespace ToolsOptions
 					if(key != null)
 						key.DeleteValue("XgeProfilePath", false);
 				}
-
-				// A machine-wide path would show again in its place, so the default is stored over it.
-				if(GetVsiSetting("XgeProfilePath") != null)
-					SetVsiSetting("XgeProfilePath", xgeProfilePath);
 			}
 		}
 
