@@ -185,6 +185,19 @@ public class VS10ConvertTests
         }
     }
 
+    // Options whose last token is a switch checked for a value, with no %(AdditionalOptions) after it.
+    [Fact]
+    public void SwitchAtTheEndOfTheOptionsIsKept()
+    {
+        string dir = WriteVs2010(("C", "SN_TARGET_PS3;__SNC__", "-O2 --use_pch", "", null), ("D", "SN_TARGET_PS3;__SNC__", "-O2 --create_pch=", "", null));
+        string file = Path.Combine(dir, "p", "p.vcxproj");
+        File.WriteAllText(file, File.ReadAllText(file).Replace(" %(AdditionalOptions)", ""));
+        Assert.Equal(0, Convert(dir, "s.sln", out string output));
+        var doc = XDocument.Load(file);
+        Assert.Equal("--use_pch", Get(doc, "C|PS3", "ClCompile/AdditionalOptions"));
+        Assert.Equal("--create_pch=", Get(doc, "D|PS3", "ClCompile/AdditionalOptions"));
+    }
+
     [Fact]
     public void WrongArgumentCountPrintsUsage()
     {

@@ -1068,7 +1068,7 @@ namespace VS10Convert
 			}
 
 			//  The switch must be followed by the separator
-			if (text.Substring(pos + swtch.Length, separator.Length) == separator)
+			if (text.Substring(pos + swtch.Length).StartsWith(separator, StringComparison.Ordinal))
 			{
 				return true;
 			}
@@ -1089,7 +1089,7 @@ namespace VS10Convert
 				return null;
 			}
 
-			if (text.Substring(startpos + swtch.Length, separator.Length) != separator)
+			if (!text.Substring(startpos + swtch.Length).StartsWith(separator, StringComparison.Ordinal))
 			{
 				return null;
 			}        
@@ -1097,6 +1097,11 @@ namespace VS10Convert
             // gives the value with both quotes. A value running to the end of the text gives the
             // rest of it, e.g. "abc".
             startpos += swtch.Length + separator.Length;
+			//  A separator that ends the text gives no value
+			if (startpos >= text.Length)
+			{
+				return null;
+			}
 
 			//  Find the next space.. or an enclosing quote
 			int endpos = -1;
