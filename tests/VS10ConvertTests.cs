@@ -138,7 +138,10 @@ public class VS10ConvertTests
     {
         string dir = WriteVs2010(("PS3 Debug", "SN_TARGET_PS3;__SNC__", "-g", "--oformat=fself", "make_fself \"$(TargetPath)\" \"$(OutDir)a.self\""),
                                  ("Job", "SN_TARGET_PS3_SPU", "-O2", "-Wl,--gc-sections", "spu_elf-to-ppu_obj --format=binary --verbose \"$(TargetPath)\" job.o"));
+        string sln = Path.Combine(dir, "s.sln");
+        File.WriteAllText(sln, File.ReadAllText(sln), System.Text.Encoding.Unicode);
         Assert.Equal(0, Convert(dir, "s.sln", out string output));
+        Assert.Equal(new byte[] { 0xFF, 0xFE }, File.ReadAllBytes(sln).Take(2));
 
         Assert.False(File.Exists(Path.Combine(dir, "s_10.sln")));
         Assert.Equal(new[] { "Debug|PS3 = Debug|PS3", "Job|PS3 = Job|PS3" }, SolutionConfigurations(Path.Combine(dir, "s.sln")));

@@ -99,7 +99,11 @@ namespace VS10Convert
         {
             Encoding details;
             using (StreamReader reader = new StreamReader(solutionFile))
+            {
+                // The encoding is detected on the first read.
+                reader.Peek();
                 details = reader.CurrentEncoding;
+            }
 
             if (details != Encoding.UTF8)
                 return details;
