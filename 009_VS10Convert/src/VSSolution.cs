@@ -54,32 +54,33 @@ namespace VS10Convert
 
         protected void ProcessProjectFiles()
         {
-            StreamReader reader = new StreamReader(solutionFile);
-            string line = reader.ReadLine();
-            while (line != null)
+            using (StreamReader reader = new StreamReader(solutionFile))
             {
-                Match m = PROJECT_REGEX.Match(line);
-                if (m.Success)
+                string line = reader.ReadLine();
+                while (line != null)
                 {
-                    // Project paths are resolved relative to the solution folder; listed files
-                    // that do not exist are skipped.
-                    string projfullpath = Path.Combine(Path.GetDirectoryName(solutionFile), m.Groups["projfile"].Value.Replace('\\', Path.DirectorySeparatorChar));
-                    if (File.Exists(projfullpath))
+                    Match m = PROJECT_REGEX.Match(line);
+                    if (m.Success)
                     {
-                        VSProject proj = new VSProject(projfullpath, m.Groups["projguid"].Value);
-                        _projects.Add(proj);
-                        if (proj.HasConfigsToConvert)
+                        // Project paths are resolved relative to the solution folder; listed files
+                        // that do not exist are skipped.
+                        string projfullpath = Path.Combine(Path.GetDirectoryName(solutionFile), m.Groups["projfile"].Value.Replace('\\', Path.DirectorySeparatorChar));
+                        if (File.Exists(projfullpath))
                         {
-                            proj.Fixup();
-                            proj.Save(null);
-                            _projsFixedup = true;
-                        }
+                            VSProject proj = new VSProject(projfullpath, m.Groups["projguid"].Value);
+                            _projects.Add(proj);
+                            if (proj.HasConfigsToConvert)
+                            {
+                                proj.Fixup();
+                                proj.Save(null);
+                                _projsFixedup = true;
+                            }
 
+                        }
                     }
+                    line = reader.ReadLine();
                 }
-                line = reader.ReadLine();
             }
-            reader.Close();
         }
 
 
