@@ -167,8 +167,8 @@ public class VS10ConvertTests
     [InlineData("SN_TARGET_PS3", "-O3 -Werror -fno-rtti -fno-exceptions -ffast-math -fkeep", "-mno-toc -fno-exceptions",
         "Configuration/PlatformToolset=GCC Configuration/ExceptionsAndRtti=NoExceptsNoRtti ClCompile/OptimizationLevel=Level3 ClCompile/Warnings=NormalWarnings " +
         "ClCompile/WarningsAsErrors=true ClCompile/FastMath=true ClCompile/AdditionalOptions=-fkeep_%(AdditionalOptions) Link/NoToc=true Link/AdditionalOptions=")]
-    [InlineData("SN_TARGET_PS3_SPU", "-Os -Wall -ffunction-sections -fdata-sections", "-Wl,--gc-sections -fstack-check",
-        "Configuration/PlatformToolset=SPU Configuration/ExceptionsAndRtti= ClCompile/OptimizationLevel=Levels ClCompile/Warnings= ClCompile/FunctionSections=true " +
+    [InlineData("SN_TARGET_PS3_SPU", "-Os -g0 -Wall -ffunction-sections -fdata-sections", "-Wl,--gc-sections -fstack-check",
+        "Configuration/PlatformToolset=SPU Configuration/ExceptionsAndRtti= ClCompile/OptimizationLevel=Levels ClCompile/GenerateDebugInformation=false ClCompile/Warnings= ClCompile/FunctionSections=true " +
         "ClCompile/DataSections=true ClCompile/AdditionalOptions= Link/GarbageCollection=true Link/StackCheck=true")]
     [InlineData("SN_TARGET_PSP2", "-O2 -Xc+=rtti -Xc-=exceptions -Xquit=2 --use_pch=\"v.pch\" -Xthumb=0", "-s -Map=\"$(OutDir)/$(TargetName).map\" -sn-full-map",
         "ClCompile/OptimizationLevel=Level2 ClCompile/RuntimeTypeInfo=true ClCompile/CppExceptions=false ClCompile/TreatMessagesasErrors=BothAsErrors " +

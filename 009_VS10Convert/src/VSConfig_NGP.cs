@@ -89,7 +89,7 @@ namespace VS10Convert
             string addoptstext = FormatAddOpts(addopts.InnerText);
 
             addoptstext = ConvertSwitchToProperty(addoptstext, "-g", "GenerateDebugInformation", "true", makeConditional, addopts);
-            addoptstext = ConvertSwitchToProperty(addoptstext, "-g0", "GenerateDebugInformation", "true", makeConditional, addopts);
+            addoptstext = ConvertSwitchToProperty(addoptstext, "-g0", "GenerateDebugInformation", "false", makeConditional, addopts);
             addoptstext = ConvertSwitchToProperty(addoptstext, "-O0", "OptimizationLevel", "Level0", makeConditional, addopts);
             addoptstext = ConvertSwitchToProperty(addoptstext, "-O1", "OptimizationLevel", "Level1", makeConditional, addopts);
             addoptstext = ConvertSwitchToProperty(addoptstext, "-O2", "OptimizationLevel", "Level2", makeConditional, addopts);

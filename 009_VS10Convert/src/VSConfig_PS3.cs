@@ -473,7 +473,7 @@ namespace VS10Convert
 
       // Create new properties in element from additional options by extracting switches, also removes from list
       fixedText = ConvertSwitchToProperty(fixedText, "-g", "GenerateDebugInformation", "true", makeConditional, addopts);
-      fixedText = ConvertSwitchToProperty(fixedText, "-g0", "GenerateDebugInformation", "true", makeConditional, addopts);
+      fixedText = ConvertSwitchToProperty(fixedText, "-g0", "GenerateDebugInformation", "false", makeConditional, addopts);
       fixedText = ConvertSwitchToProperty(fixedText, "-O0", "OptimizationLevel", "Level0", makeConditional, addopts);
       fixedText = ConvertSwitchToProperty(fixedText, "-O1", "OptimizationLevel", "Level1", makeConditional, addopts);
       fixedText = ConvertSwitchToProperty(fixedText, "-O2", "OptimizationLevel", "Level2", makeConditional, addopts);
