@@ -119,7 +119,11 @@ namespace VS10Convert
             {
                 Encoding details;
                 using (System.IO.StreamReader sr = new StreamReader(filePath, true))
+                {
+                    // The encoding is detected on the first read.
+                    sr.Peek();
                     details = sr.CurrentEncoding;
+                }
 
                 // This is a reference comparison against the Encoding.UTF8 instance that
                 // StreamReader returns.
@@ -173,16 +177,16 @@ namespace VS10Convert
 
             // Add the header if needed.
             int qfirst = contents.IndexOf("?");
-            int qsecond = contents.LastIndexOf("?");
-            // Any "?" anywhere in the text counts, not just in a header, so one is added only when
-            // the text has no "?" at all.
-            if (qfirst == -1 && qsecond == -1)
+            // The header ends at the first "?>", so a later "?" or processing instruction is kept.
+            int qsecond = contents.IndexOf("?>");
+            // Only a text that starts with "<?" has a header; a "?" in the body does not count.
+            if (!contents.StartsWith("<?", StringComparison.Ordinal))
                 contents = string.Format("<?xml version=\"1.0\" encoding=\"{0}\" ?>\r\n\r\n{1}", encstring, contents);
             else if (qfirst >= 0 && qsecond > 0)
             {
-                int firstxml = contents.IndexOf("<?", 0, qfirst);
+                int firstxml = contents.IndexOf("<?", 0, qfirst + 1);
                 int lastxml = contents.IndexOf("?>", qsecond, (contents.Length - qsecond));
-                // A document that has a "?" but does not start with "<?" is rejected here.
+                // Both hold for a text that starts with a closed "<?...?>" header.
                 if (firstxml != 0 || lastxml < 0)
                     throw new FileLoadException(string.Format("XML tag mismatch: 1st {0} vs last {1} in {2}", firstxml, lastxml, _filepath));
 
