@@ -1347,8 +1347,7 @@ namespace VS10Convert
 		{
 			if( parent != null )
 			{
-				XmlNode child = _xmlFile.GetNamedChild( parent, name );
-				if ( child != null )
+				foreach( XmlNode child in parent.ChildNodes.Cast<XmlNode>().Where( c => c.Name == name ) )
 				{
 					var childAtts = child.Attributes;
 					if( childAtts != null )

@@ -879,7 +879,7 @@ namespace VS10Convert
         // We need to decode the options, cache for the project file, then remove this task
         int iStartPoint = text.IndexOf("spu_elf-to-ppu_obj");
         // Skips the tool name and the one separator character after it.
-        text = text.Substring(iStartPoint + "spu_elf-to-ppu_obj".Length + 1).Trim();
+        text = text.Substring(Math.Min(iStartPoint + "spu_elf-to-ppu_obj".Length + 1, text.Length)).Trim();
         int iEndPoint = text.IndexOf("\r\n");
         if (iEndPoint != -1)
         {

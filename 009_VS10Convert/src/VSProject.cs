@@ -153,7 +153,7 @@ namespace VS10Convert
                 {
                     for (var i = 0; i < atts.Count; i++)
                     {
-                        if (atts[i].Name == "Label" && atts[i].Value == "ProjectConfigurations")
+                        if (projConfsNode == null && atts[i].Name == "Label" && atts[i].Value == "ProjectConfigurations")
                         {
                             // examine each child for project configuration
                             XmlNodeList children = path.ChildNodes;
