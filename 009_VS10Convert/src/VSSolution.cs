@@ -54,33 +54,32 @@ namespace VS10Convert
 
         protected void ProcessProjectFiles()
         {
-            using (StreamReader reader = new StreamReader(solutionFile))
+            using StreamReader reader = new StreamReader(solutionFile);
+            string line = reader.ReadLine();
+            while (line != null)
             {
-                string line = reader.ReadLine();
-                while (line != null)
+                Match m = PROJECT_REGEX.Match(line);
+                if (m.Success)
                 {
-                    Match m = PROJECT_REGEX.Match(line);
-                    if (m.Success)
+                    // Project paths are resolved relative to the solution folder; listed files
+                    // that do not exist are skipped.
+                    string projfullpath = Path.Combine(Path.GetDirectoryName(solutionFile), m.Groups["projfile"].Value.Replace('\\', Path.DirectorySeparatorChar));
+                    if (File.Exists(projfullpath))
                     {
-                        // Project paths are resolved relative to the solution folder; listed files
-                        // that do not exist are skipped.
-                        string projfullpath = Path.Combine(Path.GetDirectoryName(solutionFile), m.Groups["projfile"].Value.Replace('\\', Path.DirectorySeparatorChar));
-                        if (File.Exists(projfullpath))
+                        VSProject proj = new VSProject(projfullpath, m.Groups["projguid"].Value);
+                        _projects.Add(proj);
+                        if (proj.HasConfigsToConvert)
                         {
-                            VSProject proj = new VSProject(projfullpath, m.Groups["projguid"].Value);
-                            _projects.Add(proj);
-                            if (proj.HasConfigsToConvert)
-                            {
-                                proj.Fixup();
-                                proj.Save(null);
-                                _projsFixedup = true;
-                            }
-
+                            proj.Fixup();
+                            proj.Save(null);
+                            _projsFixedup = true;
                         }
+
                     }
-                    line = reader.ReadLine();
                 }
+                line = reader.ReadLine();
             }
+            reader.Close();
         }
 
 
