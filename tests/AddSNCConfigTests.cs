@@ -178,6 +178,23 @@ public class AddSNCConfigTests
         Assert.Equal("No PS3 projects were found in the solution.", e2.Message);
     }
 
+    [Fact]
+    public void ReadsDefineListsEndingInThePS3Define()
+    {
+        // Game's GCC configuration and an old SNC one both end their defines in SN_TARGET_PS3.
+        string dir = ProcessRunner.NewTempDir();
+        var (sln, _, snc) = WriteSolution(dir, "2008");
+        string game = Path.Combine(dir, "Game.vcproj");
+        File.WriteAllText(game, File.ReadAllText(game).Replace("SN_TARGET_PS3;_DEBUG;__GCC__", "_DEBUG;__GCC__;SN_TARGET_PS3")
+            .Replace("Debug|Win32\" OutputDirectory=\"Debug\"", snc + "\" OutputDirectory=\"Old\"").Replace("WIN32;_DEBUG", "_DEBUG;__SNC__;SN_TARGET_PS3"));
+        VisStudSolution solution = VisStudConverter.LoadSolution(sln, false, s => { });
+        Assert.Equal(2, solution.Projects.Count);
+        solution.removeOldSncConfigs = true;
+        solution.DoConversion();
+        var config = Assert.Single(((VisStudProject)solution.Projects[0]).GetNodes($"Configurations/Configuration[@Name='{snc}']").Cast<System.Xml.XmlNode>());
+        Assert.Equal("PS3_Debug_SNC", config.Attributes["OutputDirectory"].Value);
+    }
+
     // Runs the wizard from its first page on an STA thread; each step waits for a page (or a
     // message box) of the given type, then acts on it. Returns the message box texts shown.
     static List<string> Walk(params (string form, Action<Form> act)[] steps)

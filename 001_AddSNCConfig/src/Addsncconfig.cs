@@ -76,10 +76,9 @@ namespace AddSNCConfig
 			if( compilerPreprocessorDefines == null )
 				return false;
 
-			// The SNC test needs the trailing semicolon after SN_TARGET_PS3, while the GCC test
-			// below does not, so a define list ending in SN_TARGET_PS3 with no semicolon counts
-			// only as GCC.
-			if( compilerPreprocessorDefines.IndexOf( "SN_TARGET_PS3;" ) == -1 )
+			// The SNC test matches SN_TARGET_PS3 with its semicolon, which one is appended for,
+			// so a define list ending in SN_TARGET_PS3 with no semicolon counts too.
+			if( ( compilerPreprocessorDefines + ";" ).IndexOf( "SN_TARGET_PS3;" ) == -1 )
 				return false;
 
 			if( compilerPreprocessorDefines.IndexOf( "__SNC__" ) == -1 )

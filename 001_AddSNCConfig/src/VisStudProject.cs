@@ -160,9 +160,9 @@ namespace AddSNCConfig
 
             foreach (String str in array)
             {
-                // The trailing semicolon is part of the match, so a definition list that ends with
-                // SN_TARGET_PS3 and no separator is not recognised.
-                if (str.Contains("SN_TARGET_PS3;"))
+                // The semicolon keeps longer names such as SN_TARGET_PS3_SPU out; one is appended
+                // so a definition list that ends in SN_TARGET_PS3 is recognised too.
+                if ((str + ";").Contains("SN_TARGET_PS3;"))
                 {
                     IsValidPS3Proj = true;
                     return true;
