@@ -107,7 +107,7 @@ namespace AddSNCConfig
 		/// </summary>
 		protected void LoadProjects()
 		{
-			StreamReader sln = new StreamReader(solutionFile);
+			using StreamReader sln = new StreamReader(solutionFile);
 
 			string line;
 			while((line = sln.ReadLine()) != null)
