@@ -88,7 +88,9 @@ namespace AddSNCConfig_GUI.Source.Forms
 
     protected override void btnNext_Click(object sender, EventArgs e)
     {
-      // The solution is reloaded on each click so the project list reflects the file as it is now.
+      // The solution is reloaded on each click so the project list reflects the file as it is now,
+      // and the details of an earlier click are dropped.
+      ArrProgressDetails.Clear();
       Solution = VisStudConverter.LoadSolution(this.strSolutionFilePath,
             false, OnProgress);
       // Restoring only proceeds when no project file is read-only or the user agreed to clear the
