@@ -136,10 +136,11 @@ namespace AddSNCConfig_GUI.Source.Forms
       // check is reached.
       if ((Properties.Settings.Default.LastBrowsedDirectoryPath.Length > 0) && (Properties.Settings.Default.LastBrowsedDirectoryPath != null))
       {
-        // The setting holds a file path, not a folder, which is why File.Exists is used on it.
+        // The setting holds a file path, not a folder, which is why File.Exists is used on it and
+        // the dialog starts in its folder.
         if (File.Exists(Properties.Settings.Default.LastBrowsedDirectoryPath.ToString()))
         {
-          opFileDiaBox.InitialDirectory = Properties.Settings.Default.LastBrowsedDirectoryPath.ToString();
+          opFileDiaBox.InitialDirectory = Path.GetDirectoryName(Properties.Settings.Default.LastBrowsedDirectoryPath.ToString());
         }
         else
         {
@@ -250,6 +251,7 @@ namespace AddSNCConfig_GUI.Source.Forms
       {
         this.SNCConvertForm = new SelectConfigurationsFrm(this, this.strSolutionFilePath);
         this.SNCConvertForm.ShowDialog();
+        this.SNCConvertForm.Dispose();
       }
       else
       {
