@@ -22,8 +22,8 @@ namespace BrineRel
             if (text.Contains("$("))
             {
                 // Each loop pass removes one "$(" marker, so the loop ends once none are left. A
-                // "$(" with no closing ")" leaves IndexOf returning -1, and Substring then throws.
-                for (int idx = text.IndexOf("$("); idx != -1; idx = text.IndexOf("$("))
+                // "$(" with no closing ")" after it is left as it is.
+                for (int idx = text.IndexOf("$("); idx != -1 && text.IndexOf(")", idx) != -1; idx = text.IndexOf("$("))
                 {
                     // replace the '$(' with '%'
                     text = text.Substring(0, idx) + "%" + text.Substring(idx + 2);

@@ -18,7 +18,7 @@ public class PromptBuildProjects : Form
       {
         string[] arr = new string[Math.Min(dirty.Length, MaxDisplayItems)];
         // Only the first MaxDisplayItems names are shown.
-        for (int i = Math.Min(dirty.Length, MaxDisplayItems), j = 0; j < i; ++j) // limit by x
+        for (int j = 0; j < arr.Length; ++j) // limit by x
           arr[j] = "   " + (string)dirty.GetValue(j);
         tbOutOfDate.Lines = arr;
       }
